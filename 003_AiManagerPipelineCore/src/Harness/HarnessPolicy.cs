@@ -1,0 +1,1 @@
+namespace AiManagerPipeline.Core.Harness;

@@ -1,0 +1,4 @@
+using System.Collections.Concurrent;
+using System.Text.Json;
+
+namespace AiManagerPipeline.Core.Integrations;

@@ -1,0 +1,8 @@
+namespace AiManagerPipeline.Core.Llm;
+
+public sealed record ProcessRunResult(bool Started, int ExitCode, string StandardOutput, string StandardError);
+
+/// <summary>
+/// Token and Login may be null, unlike GitHubAccountResult's non-nullable Login.
+/// </summary>
+public sealed record GitHubCliResult(bool Success, string? Token, string? Login, string Message);

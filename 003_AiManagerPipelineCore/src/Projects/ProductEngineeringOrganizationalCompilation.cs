@@ -1,0 +1,8 @@
+using AiManagerPipeline.Core.Autonomy;
+using AiManagerPipeline.Core.Config;
+using AiManagerPipeline.Core.Files;
+using AiManagerPipeline.Core.Git;
+using AiManagerPipeline.Core.Settings;
+using AiManagerPipeline.Core.Telemetry;
+
+namespace AiManagerPipeline.Core.Projects;
