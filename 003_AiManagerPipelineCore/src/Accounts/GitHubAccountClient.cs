@@ -1,7 +1,7 @@
 using System.Net.Http.Json;
 using System.Text.Json.Serialization;
 
-namespace AiManagerPipeline.Core.Accounts;
+namespace AiManagerPipeline.Core.Llm;
 
 /// <summary>
 /// Validates a GitHub personal access token against the real GitHub API and

@@ -1,4 +1,4 @@
-namespace AiManagerPipeline.Core.Accounts;
+namespace AiManagerPipeline.Core.Llm;
 
 /// <summary>
 /// When the GitHub CLI (gh) is installed and logged in, reuses its already-present

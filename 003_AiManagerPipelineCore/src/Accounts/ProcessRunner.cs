@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics;
 
-namespace AiManagerPipeline.Core.Accounts;
+namespace AiManagerPipeline.Core.Llm;
 
 /// <summary>Runs a process with stdout/stderr redirected (no shell), waits, and reports the result.</summary>
 public sealed class ProcessRunner : IProcessRunner

@@ -31,10 +31,10 @@ public sealed class CriticAgent : IAgent
         foreach (var question in context.Questions)
         {
             // Missing or blank answers are skipped, so only real answer text is scored.
-            // questionsAnswered is fixed at 5, whatever the context holds.
+            // minAnswerWords is fixed at 5, whatever the settings hold.
             if (context.Answers.TryGetValue(question.Id, out var answer) &&
                 !string.IsNullOrWhiteSpace(answer.Text) &&
-                _confidenceScorer.Score(question, answer, questionsAnswered: 5).HasContradiction)
+                _confidenceScorer.Score(question, answer, minAnswerWords: 5).HasContradiction)
             {
                 findings.Add($"Answer to '{question.Id}' looks self-contradictory.");
             }

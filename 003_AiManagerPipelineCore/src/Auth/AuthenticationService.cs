@@ -110,7 +110,7 @@ public sealed class AuthenticationService : IDisposable
             account.UserId,
             token.Scope,
             token.AccessToken!,
-            AuthenticatedAt: DateTimeOffset.UtcNow,
+            ObtainedAt: DateTimeOffset.UtcNow,
             ExpiresAt: null);
 
         // Persisted before the in-memory swap and event, so a Save that throws leaves the previous

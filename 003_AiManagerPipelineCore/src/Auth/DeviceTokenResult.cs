@@ -13,5 +13,5 @@ public sealed record DeviceTokenResult(
     /// <summary>
     /// SlowDown still counts as pending; every other status stops polling.
     /// </summary>
-    public bool ShouldKeepPolling => Status is DeviceTokenStatus.Pending or DeviceTokenStatus.SlowDown;
+    public bool ShouldKeepPolling => Status is DeviceTokenStatus.AuthorizationPending or DeviceTokenStatus.SlowDown;
 }

@@ -103,8 +103,8 @@ public sealed class AutonomousProductManager
             }
 
             var action = draft.Answers.Count > 0
-                ? AutonomyAction.Drafted
-                : AutonomyAction.Stalled;
+                ? AutonomyAction.DraftedAnswers
+                : AutonomyAction.AwaitingHuman;
 
             iterations.Add(new AutonomyIteration
             {

@@ -2,7 +2,6 @@ using AiManagerPipeline.Core.Agents;
 using AiManagerPipeline.Core.Interview;
 using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Projects;
-using AiManagerPipeline.Core.Questions;
 using AiManagerPipeline.Core.Requirements;
 
 namespace AiManagerPipeline.Core.Autonomy;

@@ -1,4 +1,3 @@
-using AiManagerPipeline.Core.Interview.Prompts;
 using AiManagerPipeline.Core.Llm;
 using AiManagerPipeline.Core.Models;
 

@@ -111,7 +111,7 @@ public sealed class InterviewStateMachine
         {
             // On the first step the open questions are core questions; later, open ones remain
             // after answers were assessed.
-            state = asked.Count == 0 ? InterviewState.AskCoreQuestion : InterviewState.AssessAnswerQuality;
+            state = asked.Count == 0 ? InterviewState.AskQuestionBatch : InterviewState.EvaluateAnswer;
             questions = unanswered;
         }
         else if (followUps.Count > 0)

@@ -29,9 +29,9 @@ public sealed class EchoLlmProvider : ILlmProvider
         return Task.FromResult(new LlmResult(
             reply,
             Name,
-            UsedFallback: true,
+            IsDegraded: true,
             PromptTokens: TokenEstimator.EstimatePrompt(messages),
             CompletionTokens: TokenEstimator.Estimate(reply),
-            Provider: Name));
+            Model: Name));
     }
 }

@@ -1,5 +1,4 @@
 using AiManagerPipeline.Core.Autonomy;
-using AiManagerPipeline.Core.Config;
 using AiManagerPipeline.Core.Files;
 using AiManagerPipeline.Core.Git;
 using AiManagerPipeline.Core.Settings;

@@ -1,0 +1,10 @@
+// Part of the stand-in program for the app's external services (see Program.cs).
+namespace AiManagerPipeline.Stubs;
+
+// SKELETON: routes come with the issue that writes the matching client.
+public static class GitHubRoutes
+{
+    public static void MapGitHub(this WebApplication app, StubData data)
+    {
+    }
+}

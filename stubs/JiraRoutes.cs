@@ -1,0 +1,10 @@
+// Part of the stand-in program for the app's external services (see Program.cs).
+namespace AiManagerPipeline.Stubs;
+
+// SKELETON: routes come with the issue that writes the matching client.
+public static class JiraRoutes
+{
+    public static void MapJira(this WebApplication app, StubData data)
+    {
+    }
+}
