@@ -16,6 +16,12 @@ public static class AppPaths
     /// <summary>The encrypted GitHub session, beside the settings file.</summary>
     public static string SessionFile => Path.Combine(AppDataDirectory, "session.bin");
 
+    /// <summary>
+    /// The SQLite knowledge-base index of a workspace. The Dashboard, the project workflow and the
+    /// LLM token meter all open this one file.
+    /// </summary>
+    public static string IndexFile(string workspacePath) => Path.Combine(workspacePath, "knowledge-base.db");
+
     /// <summary>The workspace used until the user picks another one.</summary>
     public static string DefaultWorkspace =>
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "AiManagerPipeline");
