@@ -92,10 +92,10 @@ public sealed class Loc : INotifyPropertyChanged
         // falls through to return the key unchanged.
         if (Strings.TryGetValue(key, out var translations))
         {
-            // Any language other than Deutsch reads the English column.
-            var value = language == AppLanguage.Deutsch ? translations.De : translations.En;
+            // Any language other than German reads the English column.
+            var value = language == AppLanguage.German ? translations.De : translations.En;
             // A null or empty German entry falls back to English. For example, ("Save", "")
-            // returns "Save" for Deutsch. The English text itself is not checked, so an empty En
+            // returns "Save" for German. The English text itself is not checked, so an empty En
             // comes back as an empty string.
             return string.IsNullOrEmpty(value) ? translations.En : value;
         }
@@ -108,10 +108,10 @@ public sealed class Loc : INotifyPropertyChanged
     /// <summary>Mirrors the chosen language to the thread culture so <c>ToString("N0")</c> formats follow it.</summary>
     private static void ApplyCulture(AppLanguage language)
     {
-        // Only Deutsch maps to de-DE, and every other enum value formats as en-US. A fresh
+        // Only German maps to de-DE, and every other enum value formats as en-US. A fresh
         // CultureInfo is created on each call, so user overrides from the OS regional settings for
         // that culture are picked up.
-        var culture = language == AppLanguage.Deutsch
+        var culture = language == AppLanguage.German
             ? new CultureInfo("de-DE")
             : new CultureInfo("en-US");
         // The process-wide defaults cover threads that have not set a culture of their own, such

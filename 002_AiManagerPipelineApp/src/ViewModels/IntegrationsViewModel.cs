@@ -76,7 +76,7 @@ public sealed class IntegrationsViewModel : ObservableObject
     private IntegrationSourceViewModel? _selectedSource;
     private Project? _selectedProject;
     private WorkItemResultViewModel? _selectedResult;
-    private WorkItemImportMode _mode = WorkItemImportMode.Feature;
+    private WorkItemImportMode _mode = WorkItemImportMode.Prd;
     private bool _isBusy;
     private string _identifierText = string.Empty;
     private string _searchText = string.Empty;
@@ -89,7 +89,7 @@ public sealed class IntegrationsViewModel : ObservableObject
     public ObservableCollection<Project> Projects { get; } = new();
 
     public IReadOnlyList<WorkItemImportMode> Modes { get; } =
-        [WorkItemImportMode.Feature, WorkItemImportMode.Bug];
+        [WorkItemImportMode.Prd, WorkItemImportMode.BugSpec];
 
     public IntegrationsViewModel(ProjectWorkflowService workflow)
     {
@@ -380,7 +380,7 @@ public sealed class IntegrationsViewModel : ObservableObject
         try
         {
             var outcome = _workflow.ImportWorkItem(project, result.Item, Mode);
-            string modeLabel = outcome.Mode == WorkItemImportMode.Bug ? Loc.T("Integrations_ModeBugSpec") : Loc.T("Integrations_ModePrd");
+            string modeLabel = outcome.Mode == WorkItemImportMode.BugSpec ? Loc.T("Integrations_ModeBugSpec") : Loc.T("Integrations_ModePrd");
             StatusMessage = string.Format(Loc.T("Integrations_Imported"), result.Item.DisplayLabel, modeLabel, project.Name);
         }
         catch (Exception ex)

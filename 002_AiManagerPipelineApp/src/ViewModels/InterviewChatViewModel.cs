@@ -213,7 +213,7 @@ public sealed class InterviewChatViewModel : ObservableObject
 
         // Finishes when the workflow says so or when every offered question was skipped, even if
         // completeness is below 100%.
-        if (step.State == InterviewState.Completed || next is null)
+        if (step.State == InterviewState.Done || next is null)
         {
             _currentQuestion = null;
             IsComplete = true;
