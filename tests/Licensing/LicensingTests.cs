@@ -1,0 +1,93 @@
+using AiManagerPipeline.App.ViewModels;
+using AiManagerPipeline.Core.Auth;
+using AiManagerPipeline.Core.Llm;
+using AiManagerPipeline.Core.Settings;
+using AiManagerPipeline.Core.Updates;
+using AiManagerPipeline.Stubs;
+
+namespace AiManagerPipeline.Tests.Licensing;
+
+public sealed class LicensingTests
+{
+    [Fact]
+    public async Task Register_normalizes_the_key_and_shows_the_servers_refusal()
+    {
+        var (app, baseUrl) = await StubServer.StartAsync();
+        try
+        {
+            var (page, store) = NewPage(baseUrl);
+            page.LicenseKey = " amp abcde 12345-fghij67890 ";
+
+            page.RegisterLicenseCommand.Execute(null);
+            for (var i = 0; i < 200 && page.LicenseStatus.StartsWith("Activating", StringComparison.Ordinal); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.Equal("AMP-ABCDE-12345-FGHIJ-67890", page.LicenseKey);
+            Assert.StartsWith("License not activated: ", page.LicenseStatus);
+            Assert.Contains("AMP-ABCDE-12345-FGHIJ-67890", page.LicenseStatus);
+            Assert.False(string.IsNullOrEmpty(store.Load().MachineId));
+        }
+        finally
+        {
+            await app.DisposeAsync();
+        }
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("AMP-ABCDE-12345-FGHIJ")]
+    [InlineData("XYZ-ABCDE-12345-FGHIJ-67890")]
+    [InlineData("AMP-ABCDE-12345-FGHIJ-6789!")]
+    [InlineData("AMP-ÄBCDE-12345-FGHIJ-67890")]
+    public void Register_rejects_a_malformed_key_before_any_call(string key)
+    {
+        // An unreachable server: the check must stop before it is asked.
+        var (page, store) = NewPage("http://127.0.0.1:9");
+        page.LicenseKey = key;
+
+        page.RegisterLicenseCommand.Execute(null);
+
+        Assert.Equal("That does not look like a valid license key.", page.LicenseStatus);
+        Assert.Null(store.Load().MachineId);
+    }
+
+    [Theory]
+    [InlineData(true, "stable", "1.0.0", "1.2.0")]
+    [InlineData(true, "beta", "1.2.0", "1.3.0-beta.1")]
+    [InlineData(true, "stable", "1.2.0", null)]
+    [InlineData(true, "stable", "v1.10.0", null)]
+    [InlineData(true, "nightly", "1.0.0", null)]
+    [InlineData(false, "stable", "1.0.0", null)]
+    public async Task Update_check_offers_only_a_newer_version_on_the_channel(bool withServer, string channel, string current, string? expected)
+    {
+        var (app, baseUrl) = await StubServer.StartAsync();
+        try
+        {
+            using var client = new UpdateClient(withServer ? baseUrl : string.Empty);
+
+            var result = await client.CheckAsync(channel, current);
+
+            Assert.Equal(expected is not null, result.UpdateAvailable);
+            Assert.Equal(expected, result.Version);
+            if (expected is not null)
+            {
+                Assert.StartsWith("https://", result.DownloadUrl);
+            }
+        }
+        finally
+        {
+            await app.DisposeAsync();
+        }
+    }
+
+    private static (ProfileViewModel Page, JsonSettingsStore Store) NewPage(string serverUrl)
+    {
+        var store = new JsonSettingsStore(Path.Combine(Path.GetTempPath(), "amp-lic-" + Guid.NewGuid().ToString("N"), "settings.json"));
+        var settings = new AppSettings { LicenseServerUrl = serverUrl };
+        store.Save(settings);
+        var auth = new AuthenticationService(new GitHubDeviceAuthClient("id"), new GitHubAccountClient(), new InMemoryTokenStore());
+        return (new ProfileViewModel(store, settings, _ => { }, auth, () => { }), store);
+    }
+}
