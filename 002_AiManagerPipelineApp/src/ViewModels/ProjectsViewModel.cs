@@ -223,7 +223,7 @@ public sealed class ProjectsViewModel : ObservableObject
 
         try
         {
-            var text = await File.ReadAllTextAsync(path).ConfigureAwait(true);
+            var text = File.ReadAllText(path);
             if (string.IsNullOrWhiteSpace(text))
             {
                 StatusMessage = $"{Path.GetFileName(path)} holds no text.";
@@ -345,18 +345,18 @@ public sealed class ProjectsViewModel : ObservableObject
         try
         {
             var result = _workflow.RunAutonomous(project, transcript);
-            if (Questions.Count == 0)
+            // The grid shows the interview the PRD came from, as the workflow builds it: the bank
+            // questions with a drafted answer, then the unresolved ones.
+            var answered = Enum.GetValues<TopicBlock>()
+                .SelectMany(InterviewQuestionBank.QuestionsFor)
+                .Where(q => result.Run.Answers.ContainsKey(q.Id));
+            Questions.Clear();
+            foreach (var question in answered.Concat(result.Run.Unresolved).DistinctBy(q => q.Id))
             {
-                FillQuestions(project, transcript);
-            }
-
-            // Drafted answers fill the rows of the questions they belong to.
-            foreach (var row in Questions)
-            {
-                if (result.Run.Answers.TryGetValue(row.Id, out var answer))
+                Questions.Add(new InterviewQuestionViewModel(question)
                 {
-                    row.Answer = answer.Text;
-                }
+                    Answer = result.Run.Answers.TryGetValue(question.Id, out var answer) ? answer.Text : string.Empty,
+                });
             }
 
             StatusMessage = $"Autonomous run drafted {result.Run.Answers.Count} answer(s); "

@@ -245,33 +245,21 @@ public sealed class ShellViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Runs once at start; without a server address there is nothing to ask, and a failed check
-    /// only leaves the banner hidden.
+    /// Runs once at start. UpdateClient asks nothing without a server address and turns failures
+    /// into "no update", so a failed check only leaves the banner hidden.
     /// </summary>
     private async Task CheckForUpdateAsync(AppSettings settings)
     {
-        if (string.IsNullOrWhiteSpace(settings.LicenseServerUrl))
+        var version = typeof(ShellViewModel).Assembly.GetName().Version?.ToString(3) ?? "0.0.0";
+        using var client = new UpdateClient(settings.LicenseServerUrl);
+        var result = await client.CheckAsync(settings.UpdateChannel, version).ConfigureAwait(true);
+        if (result.UpdateAvailable)
         {
-            return;
-        }
-
-        try
-        {
-            var version = typeof(ShellViewModel).Assembly.GetName().Version?.ToString(3) ?? "0.0.0";
-            using var client = new UpdateClient(settings.LicenseServerUrl);
-            var result = await client.CheckAsync(settings.UpdateChannel, version).ConfigureAwait(true);
-            if (result.UpdateAvailable)
-            {
-                _updateUrl = result.DownloadUrl;
-                UpdateText = string.IsNullOrWhiteSpace(result.Notes)
-                    ? $"Version {result.Version} is available."
-                    : $"Version {result.Version} is available: {result.Notes}";
-                IsUpdateAvailable = true;
-            }
-        }
-        catch (Exception ex)
-        {
-            StatusMessage = $"Update check failed: {ex.Message}";
+            _updateUrl = result.DownloadUrl;
+            UpdateText = string.IsNullOrWhiteSpace(result.Notes)
+                ? $"Version {result.Version} is available."
+                : $"Version {result.Version} is available: {result.Notes}";
+            IsUpdateAvailable = true;
         }
     }
 
