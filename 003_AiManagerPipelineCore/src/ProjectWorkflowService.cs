@@ -213,8 +213,19 @@ public sealed class ProjectWorkflowService
         return result;
     }
 
-    public Transcript ImportPocketRecording(Project project, Integrations.Pocket.PocketRecordingDetails details) =>
-        throw new NotImplementedException();
+    /// <summary>Imports a Pocket recording's transcript: its title as a heading, then one "Speaker: text" paragraph per segment.</summary>
+    public Transcript ImportPocketRecording(Project project, Integrations.Pocket.PocketRecordingDetails details)
+    {
+        ArgumentNullException.ThrowIfNull(details);
+        var text = new StringBuilder().Append("## ").AppendLine(details.Recording.Title);
+        foreach (var segment in details.Transcript)
+        {
+            // A blank line between segments keeps each speaker's turn its own paragraph.
+            text.AppendLine().AppendLine(string.IsNullOrWhiteSpace(segment.Speaker) ? segment.Text : $"{segment.Speaker}: {segment.Text}");
+        }
+
+        return ImportTranscript(project, text.ToString(), "pocket");
+    }
 
     public WorkItemImportResult ImportWorkItem(Project project, WorkItem item, WorkItemImportMode mode) =>
         throw new NotImplementedException();
