@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using AiManagerPipeline.App.Localization;
 using AiManagerPipeline.App.Mvvm;

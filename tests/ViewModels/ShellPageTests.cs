@@ -1,0 +1,226 @@
+using AiManagerPipeline.App.ViewModels;
+using AiManagerPipeline.Core.Auth;
+using AiManagerPipeline.Core.Integrations;
+using AiManagerPipeline.Core.Llm;
+using AiManagerPipeline.Core.Models;
+using AiManagerPipeline.Core.Projects;
+using AiManagerPipeline.Stubs;
+using AiManagerPipeline.Tests.TestSupport;
+
+namespace AiManagerPipeline.Tests;
+
+/// <summary>Each page's jobs through its view model as ShellViewModel creates it.</summary>
+public sealed class ShellPageTests
+{
+    internal const string Meeting = """
+        Product managers lose decisions made in meetings.
+
+        The app must import voice transcripts. Users should export the PRD as Markdown.
+
+        The search must answer within 2 seconds.
+        """;
+
+    [Fact]
+    public async Task Login_page_signs_in_through_the_device_flow_and_the_update_banner_shows()
+    {
+        var (app, baseUrl) = await StubServer.StartAsync();
+        try
+        {
+            var auth = new AuthenticationService(
+                new GitHubDeviceAuthClient("stub-client", null, new Uri(baseUrl + "/login/device/code"), new Uri(baseUrl + "/login/oauth/access_token")),
+                new GitHubAccountClient(new StubRedirectHandler(baseUrl)),
+                new InMemoryTokenStore());
+            using var host = new ShellHost(auth, configure: s => s.LicenseServerUrl = baseUrl);
+            var shell = host.Shell;
+            Assert.Same(shell.Login, shell.CurrentPage);
+
+            shell.Login.LoginCommand.Execute(null);
+            Assert.True(await ShellHost.Until(() => shell.Login.UserCode.Length > 0), shell.Login.StatusMessage);
+            // Approve as the user would on the verification page.
+            using var http = new HttpClient();
+            using var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["user_code"] = shell.Login.UserCode });
+            (await http.PostAsync(shell.Login.VerificationUri, form)).EnsureSuccessStatusCode();
+
+            Assert.True(await ShellHost.Until(() => shell.IsLoggedIn), shell.Login.StatusMessage);
+            Assert.Same(shell.Projects, shell.CurrentPage);
+            Assert.True(await ShellHost.Until(() => shell.IsUpdateAvailable), shell.StatusMessage);
+            Assert.Contains("1.2.0", shell.UpdateText);
+            shell.DismissUpdateCommand.Execute(null);
+            Assert.False(shell.IsUpdateAvailable);
+        }
+        finally
+        {
+            await app.DisposeAsync();
+        }
+    }
+
+    [Fact]
+    public void Projects_page_imports_a_transcript_and_the_guided_interview_generates_the_prd()
+    {
+        using var host = new ShellHost();
+        var projects = host.Shell.Projects;
+        projects.NewProjectName = "Meeting Notes";
+        projects.CreateProjectCommand.Execute(null);
+        projects.TranscriptText = Meeting;
+        projects.ImportTranscriptCommand.Execute(null);
+        Assert.NotEmpty(projects.Questions);
+
+        projects.StartInterviewCommand.Execute(null);
+        var chat = host.Shell.Interview;
+        Assert.Same(chat, host.Shell.CurrentPage);
+        chat.AnswerText = "Product managers in small agile teams working remotely.";
+        chat.SendAnswerCommand.Execute(null);
+        for (var i = 0; i < 200 && chat.HasCurrentQuestion; i++)
+        {
+            chat.SkipQuestionCommand.Execute(null);
+        }
+
+        Assert.True(chat.IsComplete);
+        chat.GeneratePrdCommand.Execute(null);
+        Assert.True(File.Exists(projects.SelectedProject!.ArtifactPath(ArtifactKind.Prd)), chat.StatusMessage);
+    }
+
+    [Fact]
+    public void Projects_grid_takes_a_file_adds_follow_ups_exports_and_runs_autonomously()
+    {
+        using var host = new ShellHost();
+        var projects = host.Shell.Projects;
+        projects.NewProjectName = "Grid";
+        projects.CreateProjectCommand.Execute(null);
+        host.Picker.Path = Path.Combine(host.Root, "meeting.txt");
+        File.WriteAllText(host.Picker.Path, Meeting);
+        projects.ImportFileCommand.Execute(null);
+        var asked = projects.Questions.Count;
+        Assert.True(asked > 0, projects.StatusMessage);
+
+        // One-word answers are too short, so the state machine asks follow-ups.
+        foreach (var row in projects.Questions)
+        {
+            row.Answer = "Yes.";
+        }
+
+        projects.AddFollowUpsCommand.Execute(null);
+        Assert.True(projects.Questions.Count > asked, projects.StatusMessage);
+        projects.ExportInterviewCommand.Execute(null);
+        Assert.True(File.Exists(projects.SelectedProject!.ArtifactPath(ArtifactKind.Interview)), projects.StatusMessage);
+
+        foreach (var row in projects.Questions)
+        {
+            row.Answer = string.Empty;
+        }
+
+        projects.RunAutonomousCommand.Execute(null);
+        Assert.Contains(projects.Questions, q => q.Answer.Length > 0);
+        Assert.True(File.Exists(projects.SelectedProject.ArtifactPath(ArtifactKind.Prd)), projects.StatusMessage);
+    }
+
+    [Fact]
+    public void Dashboard_refreshes_searches_and_filters_by_tag()
+    {
+        using var host = new ShellHost();
+        var projects = host.Shell.Projects;
+        foreach (var name in new[] { "Mobile Notes", "Web Notes" })
+        {
+            projects.NewProjectName = name;
+            projects.CreateProjectCommand.Execute(null);
+            projects.TranscriptText = Meeting;
+            projects.ImportTranscriptCommand.Execute(null);
+        }
+
+        // No page edits tags; they live in the project's metadata file.
+        var mobile = projects.Projects.Single(p => p.Slug == "mobile-notes");
+        mobile.Tags.Add("mobile");
+        new WorkspaceProjectRepository(host.Workspace).Save(mobile);
+
+        var dashboard = host.Shell.Dashboard;
+        dashboard.RefreshCommand.Execute(null);
+        Assert.Equal(2, dashboard.ProjectCount);
+        dashboard.SearchTerm = "export";
+        dashboard.SearchCommand.Execute(null);
+        Assert.Equal(["mobile-notes", "web-notes"], dashboard.SearchResults.Select(h => h.ProjectSlug).Distinct());
+        dashboard.TagFilter = "Mobile";
+        dashboard.SearchCommand.Execute(null);
+        Assert.All(dashboard.SearchResults, h => Assert.Equal("mobile-notes", h.ProjectSlug));
+        Assert.NotEmpty(dashboard.SearchResults);
+    }
+
+    [Fact]
+    public void Settings_page_saves_and_applies_resets_exports_and_imports()
+    {
+        using var host = new ShellHost();
+        var settings = host.Shell.Settings;
+        settings.MinAnswerWords = 8;
+        settings.PocketWebhookPort = 9123;
+        settings.SaveCommand.Execute(null);
+        Assert.Equal(8, host.Store.Load().MinAnswerWords);
+        // The shell handed the saved settings to the workflow the Pocket page reads.
+        Assert.Contains(":9123/", host.Shell.Pocket.WebhookEndpoint);
+
+        settings.MinAnswerWords = 3;
+        settings.ResetCommand.Execute(null);
+        Assert.Equal(8, settings.MinAnswerWords);
+
+        host.Picker.Path = Path.Combine(host.Root, "profile.json");
+        settings.ExportProfileCommand.Execute(null);
+        Assert.True(File.Exists(host.Picker.Path), settings.StatusMessage);
+        settings.MinAnswerWords = 3;
+        settings.ImportProfileCommand.Execute(null);
+        Assert.Equal(8, settings.MinAnswerWords);
+    }
+
+    [Fact]
+    public void Profile_page_saves_and_signs_out_to_the_login_page()
+    {
+        using var host = new ShellHost();
+        Assert.True(host.Shell.IsLoggedIn);
+        var profile = host.Shell.Profile;
+        profile.UserDisplayName = "Ada";
+        profile.SaveCommand.Execute(null);
+        Assert.Equal("Ada", host.Store.Load().UserDisplayName);
+
+        profile.SignOutCommand.Execute(null);
+        Assert.False(host.Shell.IsLoggedIn);
+        Assert.Same(host.Shell.Login, host.Shell.CurrentPage);
+    }
+
+    [Fact]
+    public void Help_tour_opens_on_first_launch_and_finishing_it_is_saved()
+    {
+        using var host = new ShellHost(tutorialCompleted: false);
+        var help = host.Shell.Help;
+        Assert.Same(help, host.Shell.CurrentPage);
+        Assert.True(help.IsWizardActive);
+
+        help.NextStepCommand.Execute(null);
+        help.FinishTutorialCommand.Execute(null);
+        Assert.True(host.Store.Load().TutorialCompleted);
+    }
+
+    [Fact]
+    public void Integrations_page_enables_its_commands_as_the_selection_changes()
+    {
+        using var host = new ShellHost();
+        host.Shell.Projects.NewProjectName = "Tickets";
+        host.Shell.Projects.CreateProjectCommand.Execute(null);
+        var page = host.Shell.Integrations;
+        page.Refresh();
+
+        page.SelectedSource = page.Sources.First(s => s.Descriptor.SupportsSearch);
+        Assert.False(page.FetchCommand.CanExecute(null));
+        Assert.True(page.SearchCommand.CanExecute(null));
+        page.IdentifierText = "PM-1";
+        Assert.True(page.FetchCommand.CanExecute(null));
+
+        Assert.False(page.ImportCommand.CanExecute(null));
+        var row = new WorkItemResultViewModel(new WorkItem { SourceId = page.SelectedSource.Id, Id = "PM-1", Title = "Crash", Type = WorkItemType.Bug });
+        page.Results.Add(row);
+        page.SelectedResult = row;
+        Assert.True(page.ImportCommand.CanExecute(null));
+        Assert.Equal(WorkItemImportMode.BugSpec, page.Mode);
+
+        page.SelectedSource = null;
+        Assert.False(page.FetchCommand.CanExecute(null));
+        Assert.False(page.SearchCommand.CanExecute(null));
+        Assert.False(page.ImportCommand.CanExecute(null));
+    }
+}
