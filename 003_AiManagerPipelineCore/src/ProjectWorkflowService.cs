@@ -18,8 +18,10 @@ using AiManagerPipeline.Core.Transcripts;
 
 namespace AiManagerPipeline.Core;
 
-// SKELETON: the contract the view models call; issue 3 writes the bodies, issues 4 and 5 add the
-// ticket and Pocket imports.
+/// <summary>
+/// What the pages call to work on projects: create, import transcripts and tickets, interview,
+/// generate the PRD and link a repository.
+/// </summary>
 public sealed class ProjectWorkflowService
 {
     private readonly HttpMessageHandler? _httpHandler;
@@ -227,8 +229,42 @@ public sealed class ProjectWorkflowService
         return ImportTranscript(project, text.ToString(), "pocket");
     }
 
-    public WorkItemImportResult ImportWorkItem(Project project, WorkItem item, WorkItemImportMode mode) =>
-        throw new NotImplementedException();
+    /// <summary>
+    /// Imports a ticket as project source text, then writes the PRD (Prd mode, with no interview
+    /// yet) or an enhanced bug spec document (BugSpec mode).
+    /// </summary>
+    public WorkItemImportResult ImportWorkItem(Project project, WorkItem item, WorkItemImportMode mode)
+    {
+        ArgumentNullException.ThrowIfNull(project);
+        ArgumentNullException.ThrowIfNull(item);
+        var transcript = ImportTranscript(project, WorkItemText(item), item.SourceId);
+        if (mode == WorkItemImportMode.BugSpec)
+        {
+            var path = Repository.WriteDocument(project, BugSpecGenerator.FileName(item), new BugSpecGenerator().Render(project, item));
+            return new WorkItemImportResult { Mode = mode, DocumentPath = path };
+        }
+
+        GeneratePrd(project, transcript, Array.Empty<InterviewQuestion>(), new Dictionary<string, InterviewAnswer>());
+        return new WorkItemImportResult { Mode = mode, DocumentPath = project.ArtifactPath(ArtifactKind.Prd) };
+    }
+
+    /// <summary>The ticket as readable source text: its title, facts and link, then its description.</summary>
+    private static string WorkItemText(WorkItem item)
+    {
+        var text = new StringBuilder().Append("## ").AppendLine(item.Title).AppendLine();
+        text.AppendLine($"{item.Type} {item.Id}" + (string.IsNullOrWhiteSpace(item.Status) ? "." : $", status {item.Status}."));
+        if (item.Labels.Count > 0)
+        {
+            text.AppendLine($"Labels: {string.Join(", ", item.Labels)}.");
+        }
+
+        if (!string.IsNullOrWhiteSpace(item.Url))
+        {
+            text.AppendLine($"Link: {item.Url}");
+        }
+
+        return text.AppendLine().AppendLine(item.Description).ToString();
+    }
 
     private InterviewOptions OptionsFor(Project project) =>
         InterviewOptions.From(Settings, _templates.GetById(project.TemplateId));
