@@ -24,7 +24,8 @@ public sealed class StubData
                 _cache[name] = node;
             }
 
-            return node;
+            // A copy per caller: JsonNode is not safe to read from several requests at once.
+            return node.DeepClone();
         }
     }
 }

@@ -188,7 +188,7 @@ public sealed class ProjectWorkflowService
             .Where(q => run.Answers.ContainsKey(q.Id));
         var questions = answered.Concat(run.Unresolved).DistinctBy(q => q.Id).ToList();
 
-        return new AutonomousPrdResult { Run = run, Prd = GeneratePrd(project, transcript, questions, run.Answers) };
+        return new AutonomousPrdResult { Run = run, Questions = questions, Prd = GeneratePrd(project, transcript, questions, run.Answers) };
     }
 
     /// <summary>
@@ -346,6 +346,9 @@ public sealed class PrdGenerationResult
 public sealed class AutonomousPrdResult
 {
     public required AutonomyRun Run { get; init; }
+
+    /// <summary>The interview the PRD was generated from: answered questions, then unresolved ones.</summary>
+    public required IReadOnlyList<InterviewQuestion> Questions { get; init; }
 
     public required PrdGenerationResult Prd { get; init; }
 }

@@ -31,11 +31,15 @@ public sealed class PocketTests
             Assert.Equal("Loaded 3 recording(s). Tick the ones to import.", page.StatusMessage);
             Assert.Equal(["rec_idea_0314", "rec_standup_0312", "rec_customer_0310"], page.Recordings.Select(r => r.Recording.Id));
 
+            // Ticking a row tells the bound Import button to check again.
+            var requeried = 0;
+            page.ImportSelectedCommand.CanExecuteChanged += (_, _) => requeried++;
             foreach (var item in page.Recordings)
             {
                 item.IsSelected = true;
             }
 
+            Assert.Equal(3, requeried);
             page.ImportSelectedCommand.Execute(null);
             await Until(() => !page.IsBusy);
 

@@ -156,6 +156,14 @@ public sealed class ShellPageTests
         // The shell handed the saved settings to the workflow the Pocket page reads.
         Assert.Contains(":9123/", host.Shell.Pocket.WebhookEndpoint);
 
+        // A new workspace is read again by the Dashboard and the Projects page.
+        var other = Path.Combine(host.Root, "other-workspace");
+        new WorkspaceProjectRepository(other).Create("Elsewhere");
+        settings.WorkspacePath = other;
+        settings.SaveCommand.Execute(null);
+        Assert.Equal(["elsewhere"], host.Shell.Dashboard.Summaries.Select(s => s.Slug));
+        Assert.Equal(["elsewhere"], host.Shell.Projects.Projects.Select(p => p.Slug));
+
         settings.MinAnswerWords = 3;
         settings.ResetCommand.Execute(null);
         Assert.Equal(8, settings.MinAnswerWords);

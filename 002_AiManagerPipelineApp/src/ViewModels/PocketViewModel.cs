@@ -29,7 +29,7 @@ public sealed class PocketViewModel : ObservableObject
         _dispatcher = dispatcher ?? InlineUiDispatcher.Instance;
 
         LoadRecordingsCommand = new RelayCommand(LoadRecordings, () => !IsBusy);
-        // This is re-evaluated only when SelectedProject or IsBusy raise a change. ImportSelected
+        // This is re-evaluated when SelectedProject, IsBusy or a row's tick change. ImportSelected
         // repeats the project and tick checks itself, so a stale enabled state still ends in a
         // status message.
         ImportSelectedCommand = new RelayCommand(ImportSelected, () => !IsBusy && SelectedProject is not null && Recordings.Any(r => r.IsSelected));
@@ -130,7 +130,9 @@ public sealed class PocketViewModel : ObservableObject
             Recordings.Clear();
             foreach (var recording in recordings)
             {
-                Recordings.Add(new PocketRecordingItemViewModel(recording));
+                var item = new PocketRecordingItemViewModel(recording);
+                item.PropertyChanged += (_, _) => ImportSelectedCommand.RaiseCanExecuteChanged();
+                Recordings.Add(item);
             }
 
             StatusMessage = recordings.Count == 0

@@ -345,13 +345,9 @@ public sealed class ProjectsViewModel : ObservableObject
         try
         {
             var result = _workflow.RunAutonomous(project, transcript);
-            // The grid shows the interview the PRD came from, as the workflow builds it: the bank
-            // questions with a drafted answer, then the unresolved ones.
-            var answered = Enum.GetValues<TopicBlock>()
-                .SelectMany(InterviewQuestionBank.QuestionsFor)
-                .Where(q => result.Run.Answers.ContainsKey(q.Id));
+            // The grid shows the interview the PRD came from, drafted answers filled in.
             Questions.Clear();
-            foreach (var question in answered.Concat(result.Run.Unresolved).DistinctBy(q => q.Id))
+            foreach (var question in result.Questions)
             {
                 Questions.Add(new InterviewQuestionViewModel(question)
                 {

@@ -13,17 +13,23 @@ namespace AiManagerPipeline.App.ViewModels;
 /// <summary>One entry of the navigation list: a Loc key for its label and the page it shows.</summary>
 public sealed class NavigationItem : ObservableObject
 {
+    private object _page;
+
     public NavigationItem(string labelKey, object page)
     {
         LabelKey = labelKey ?? throw new ArgumentNullException(nameof(labelKey));
-        Page = page ?? throw new ArgumentNullException(nameof(page));
+        _page = page ?? throw new ArgumentNullException(nameof(page));
     }
 
     public string LabelKey { get; }
 
     public string Label => Loc.T(LabelKey);
 
-    public object Page { get; }
+    public object Page
+    {
+        get => _page;
+        set => SetProperty(ref _page, value);
+    }
 
     /// <summary>Called after a language switch so the bound label is read again.</summary>
     public void RefreshLabel() => OnPropertyChanged(nameof(Label));
@@ -42,6 +48,7 @@ public sealed class ShellViewModel : ObservableObject
     private readonly IClipboardService _clipboard;
     private readonly ProjectWorkflowService _workflow;
     private readonly NavigationItem _interviewItem;
+    private readonly NavigationItem _dashboardItem;
     private LoginViewModel _login;
     private object _currentPage;
     private NavigationItem? _selectedNavigation;
@@ -79,10 +86,11 @@ public sealed class ShellViewModel : ObservableObject
         Help = new HelpViewModel(SaveTutorialCompleted);
 
         _interviewItem = new NavigationItem("Nav_Interview", Interview);
+        _dashboardItem = new NavigationItem("Nav_Dashboard", Dashboard);
         Navigation =
         [
             new NavigationItem("Nav_Projects", Projects),
-            new NavigationItem("Nav_Dashboard", Dashboard),
+            _dashboardItem,
             _interviewItem,
             new NavigationItem("Nav_Pocket", Pocket),
             new NavigationItem("Nav_Integrations", Integrations),
@@ -121,7 +129,7 @@ public sealed class ShellViewModel : ObservableObject
         private set => SetProperty(ref _login, value);
     }
 
-    public DashboardViewModel Dashboard { get; }
+    public DashboardViewModel Dashboard { get; private set; }
     public ProjectsViewModel Projects { get; }
     public InterviewChatViewModel Interview { get; }
     public PocketViewModel Pocket { get; }
@@ -217,11 +225,30 @@ public sealed class ShellViewModel : ObservableObject
     /// <summary>The onSaved callback of Settings and Profile.</summary>
     private void ApplySettings(AppSettings settings)
     {
+        var workspaceChanged = !string.Equals(_workflow.Settings.WorkspacePath, settings.WorkspacePath, StringComparison.Ordinal);
         _workflow.Settings = settings;
         Loc.Instance.SetLanguage(settings.Language);
         foreach (var item in Navigation)
         {
             item.RefreshLabel();
+        }
+
+        // Connector badges read the settings when listed.
+        Integrations.Refresh();
+        if (workspaceChanged)
+        {
+            // The Dashboard is bound to one workspace's index, so a new workspace needs a new one;
+            // the project lists are read again from the new workspace.
+            Dashboard = new DashboardViewModel(_workflow.Repository, _workflow.IndexPath);
+            OnPropertyChanged(nameof(Dashboard));
+            _dashboardItem.Page = Dashboard;
+            if (IsLoggedIn && SelectedNavigation == _dashboardItem)
+            {
+                CurrentPage = Dashboard;
+            }
+
+            Projects.Refresh();
+            Pocket.RefreshProjectsCommand.Execute(null);
         }
 
         Pocket.StartWebhookIfEnabled();
