@@ -33,6 +33,8 @@ public sealed class ShellPageTests
             using var host = new ShellHost(auth, configure: s => s.LicenseServerUrl = baseUrl);
             var shell = host.Shell;
             Assert.Same(shell.Login, shell.CurrentPage);
+            var profileChanges = new List<string?>();
+            shell.Profile.PropertyChanged += (_, e) => profileChanges.Add(e.PropertyName);
 
             shell.Login.LoginCommand.Execute(null);
             Assert.True(await ShellHost.Until(() => shell.Login.UserCode.Length > 0), shell.Login.StatusMessage);
@@ -43,6 +45,9 @@ public sealed class ShellPageTests
 
             Assert.True(await ShellHost.Until(() => shell.IsLoggedIn), shell.Login.StatusMessage);
             Assert.Same(shell.Projects, shell.CurrentPage);
+            // The Profile page's session mirror is told to read the new session.
+            Assert.Contains(nameof(ProfileViewModel.SessionLogin), profileChanges);
+            Assert.Equal("octo-pm", shell.Profile.SessionLogin);
             Assert.True(await ShellHost.Until(() => shell.IsUpdateAvailable), shell.StatusMessage);
             Assert.Contains("1.2.0", shell.UpdateText);
             shell.DismissUpdateCommand.Execute(null);

@@ -55,6 +55,15 @@ public sealed class ProfileViewModel : ObservableObject
     /// <summary>True when the signed-in token cannot call GitHub Copilot models.</summary>
     public bool NeedsModelsScope => _auth.CurrentSession?.NeedsModelsScope ?? false;
 
+    /// <summary>Called after a sign-in or sign-out so the bound session mirror is read again.</summary>
+    public void RefreshSession()
+    {
+        OnPropertyChanged(nameof(SessionLogin));
+        OnPropertyChanged(nameof(SessionScopes));
+        OnPropertyChanged(nameof(IsSignedIn));
+        OnPropertyChanged(nameof(NeedsModelsScope));
+    }
+
     // ---- user ----------------------------------------------------------------
 
     private string _userDisplayName;

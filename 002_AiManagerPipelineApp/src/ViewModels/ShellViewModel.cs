@@ -217,6 +217,7 @@ public sealed class ShellViewModel : ObservableObject
         }
 
         IsLoggedIn = loggedIn;
+        Profile.RefreshSession();
         CurrentPage = loggedIn ? SelectedNavigation?.Page ?? Projects : Login;
     }
 
