@@ -150,7 +150,6 @@ public sealed class ProjectWorkflowTests
     [InlineData("プロジェクト 管理", "プロジェクト-管理")]
     [InlineData("Проект Альфа!", "проект-альфа")]
     [InlineData("***", "project")]
-    [InlineData("Con", "con-project")]
     public void Slugs_are_filesystem_safe_and_unique_within_the_workspace(string name, string slug)
     {
         using var ws = new TempWorkspace();

@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
-using System.Text.Json.Serialization.Metadata;
 using AiManagerPipeline.Core.Models;
 
 namespace AiManagerPipeline.Core.Projects;
@@ -16,38 +15,7 @@ public sealed class WorkspaceProjectRepository : IProjectRepository
     private const string MetadataFileName = "project.json";
     private const string TranscriptsFolderName = "transcripts";
 
-    // The folder paths follow from where project.json lies, so they are not stored and a moved
-    // workspace keeps working.
-    private static readonly JsonSerializerOptions JsonOptions = new()
-    {
-        WriteIndented = true,
-        TypeInfoResolver = new DefaultJsonTypeInfoResolver
-        {
-            Modifiers =
-            {
-                info =>
-                {
-                    if (info.Type == typeof(Project))
-                    {
-                        foreach (var property in info.Properties
-                                     .Where(p => p.Name is nameof(Project.RootPath) or nameof(Project.DocsPath))
-                                     .ToList())
-                        {
-                            info.Properties.Remove(property);
-                        }
-                    }
-                }
-            }
-        }
-    };
-
-    // Windows refuses folders named after devices, so such a slug gets a suffix.
-    private static readonly HashSet<string> WindowsDeviceNames = new(StringComparer.Ordinal)
-    {
-        "con", "prn", "aux", "nul",
-        "com1", "com2", "com3", "com4", "com5", "com6", "com7", "com8", "com9",
-        "lpt1", "lpt2", "lpt3", "lpt4", "lpt5", "lpt6", "lpt7", "lpt8", "lpt9"
-    };
+    private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
 
     private readonly string _projectsRoot;
 
@@ -73,10 +41,6 @@ public sealed class WorkspaceProjectRepository : IProjectRepository
         {
             // A name of punctuation only still needs a folder.
             baseSlug = "project";
-        }
-        else if (WindowsDeviceNames.Contains(baseSlug))
-        {
-            baseSlug += "-project";
         }
 
         var slug = baseSlug;
