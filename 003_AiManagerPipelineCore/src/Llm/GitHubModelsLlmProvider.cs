@@ -11,17 +11,14 @@ namespace AiManagerPipeline.Core.Llm;
 /// </summary>
 public sealed class GitHubModelsLlmProvider : ILlmProvider
 {
-    // Providers built without a handler share one client, so repeated tests reuse connections.
-    private static readonly HttpClient SharedHttp = new();
+    // One client for every provider: the factory builds a new provider for each page that calls it.
+    private static readonly HttpClient Http = new();
 
     private readonly AppSettings _settings;
-    private readonly HttpClient _http;
 
-    /// <summary>A passed-in handler is never disposed here; the caller keeps ownership of it.</summary>
-    public GitHubModelsLlmProvider(AppSettings settings, HttpMessageHandler? handler = null)
+    public GitHubModelsLlmProvider(AppSettings settings)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
-        _http = handler is null ? SharedHttp : new HttpClient(handler, disposeHandler: false);
     }
 
     public string Name => "github-models";
@@ -47,7 +44,7 @@ public sealed class GitHubModelsLlmProvider : ILlmProvider
                 };
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _settings.GitHubToken.Trim());
 
-                using var response = await _http.SendAsync(request, cancellationToken).ConfigureAwait(false);
+                using var response = await Http.SendAsync(request, cancellationToken).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
                     // An HTTP error moves on to the next candidate; the last failure is the one shown.

@@ -10,15 +10,11 @@ namespace AiManagerPipeline.Core.Updates;
 public sealed class UpdateClient : IDisposable
 {
     private readonly string _serverUrl;
-    private readonly HttpClient _http;
-    private readonly bool _ownsHttp;
+    private readonly HttpClient _http = new();
 
-    /// <summary>A passed-in handler is never disposed here; the caller keeps ownership of it.</summary>
-    public UpdateClient(string serverUrl, HttpMessageHandler? handler = null)
+    public UpdateClient(string serverUrl)
     {
         _serverUrl = serverUrl?.Trim() ?? string.Empty;
-        _ownsHttp = handler is null;
-        _http = handler is null ? new HttpClient() : new HttpClient(handler, disposeHandler: false);
         _http.DefaultRequestHeaders.UserAgent.ParseAdd("AiManagerPipeline/1.0");
     }
 
@@ -69,13 +65,7 @@ public sealed class UpdateClient : IDisposable
         }
     }
 
-    public void Dispose()
-    {
-        if (_ownsHttp)
-        {
-            _http.Dispose();
-        }
-    }
+    public void Dispose() => _http.Dispose();
 
     private sealed class LatestRelease
     {
