@@ -1,4 +1,5 @@
 using AiManagerPipeline.App.ViewModels;
+using AiManagerPipeline.Core.Auth;
 using AiManagerPipeline.Core.Platform;
 using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Core.Storage;
@@ -55,6 +56,32 @@ public sealed class LlmTests
         }
         finally
         {
+            await app.DisposeAsync();
+        }
+    }
+
+    [Fact]
+    public async Task Test_llm_uses_a_stored_session_with_the_models_scope_when_no_token_is_set()
+    {
+        var (app, baseUrl) = await StubServer.StartAsync();
+        // The session lives in the user's application-data folder, pointed here at a folder of its own.
+        var appData = Directory.CreateTempSubdirectory("amp-appdata-").FullName;
+        var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+        try
+        {
+            SecureTokenStoreFactory.Create(AppPaths.SessionFile)
+                .Save(new GitHubSession("octocat", 1, GitHubOAuthConfig.ModelsScopes, "gho_session", DateTimeOffset.UtcNow));
+            var (page, _) = NewPage(baseUrl);
+            page.GitHubToken = string.Empty;
+            page.LlmProvider = LlmProviderKind.GitHubModels;
+
+            Assert.StartsWith("LLM (budgeted(github-models)) responded: [openai/gpt-4o-mini]", await RunTestLlmAsync(page));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+            Directory.Delete(appData, recursive: true);
             await app.DisposeAsync();
         }
     }

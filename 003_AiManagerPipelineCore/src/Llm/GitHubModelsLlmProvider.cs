@@ -6,7 +6,8 @@ using AiManagerPipeline.Core.Settings;
 namespace AiManagerPipeline.Core.Llm;
 
 /// <summary>
-/// GitHub Models chat completions with the user's GitHub token. A missing token or a failed call
+/// GitHub Models chat completions with the signed-in session's token when it holds the models scope,
+/// else the GitHub token in the settings. A missing token or a failed call
 /// gives a degraded result carrying the reason rather than an exception, so the page can show it.
 /// </summary>
 public sealed class GitHubModelsLlmProvider : ILlmProvider
@@ -15,15 +16,17 @@ public sealed class GitHubModelsLlmProvider : ILlmProvider
     private static readonly HttpClient Http = new();
 
     private readonly AppSettings _settings;
+    private readonly string _token;
 
-    public GitHubModelsLlmProvider(AppSettings settings)
+    public GitHubModelsLlmProvider(AppSettings settings, string? sessionToken = null)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
+        _token = string.IsNullOrWhiteSpace(sessionToken) ? settings.GitHubToken : sessionToken;
     }
 
     public string Name => "github-models";
 
-    public bool IsAvailable => !string.IsNullOrWhiteSpace(_settings.GitHubToken);
+    public bool IsAvailable => !string.IsNullOrWhiteSpace(_token);
 
     public async Task<LlmResult> CompleteAsync(IReadOnlyList<LlmMessage> messages, CancellationToken cancellationToken = default)
     {
@@ -42,7 +45,7 @@ public sealed class GitHubModelsLlmProvider : ILlmProvider
                 {
                     Content = JsonContent.Create(new ChatRequest(model, messages.Select(m => new ChatMessage(m.Role, m.Content)).ToList())),
                 };
-                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _settings.GitHubToken.Trim());
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _token.Trim());
 
                 using var response = await Http.SendAsync(request, cancellationToken).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)

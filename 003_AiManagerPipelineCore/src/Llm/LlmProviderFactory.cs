@@ -1,3 +1,4 @@
+using AiManagerPipeline.Core.Auth;
 using AiManagerPipeline.Core.Platform;
 using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Core.Storage;
@@ -16,7 +17,7 @@ public static class LlmProviderFactory
         ArgumentNullException.ThrowIfNull(settings);
 
         ILlmProvider inner = settings.LlmProvider == LlmProviderKind.GitHubModels
-            ? new GitHubModelsLlmProvider(settings)
+            ? new GitHubModelsLlmProvider(settings, SessionModelsToken())
             : new EchoLlmProvider();
 
         // The index lives in the workspace, which may not exist yet on a first run.
@@ -24,5 +25,15 @@ public static class LlmProviderFactory
         var meter = new SqliteTokenUsageMeter(new SqliteProjectIndex(AppPaths.IndexFile(settings.WorkspacePath)));
         var budget = new UsageBudget(meter, settings.TokenLimitPerRun, settings.TokenLimitPerMonth);
         return new BudgetedLlmProvider(inner, budget, meter, settings.OnLimitReached, "llm");
+    }
+
+    /// <summary>
+    /// The access token of the session App.xaml.cs stores beside the settings, when it was signed in
+    /// with the models scope; read on each call and never copied into the settings.
+    /// </summary>
+    private static string? SessionModelsToken()
+    {
+        var session = SecureTokenStoreFactory.Create(AppPaths.SessionFile).Load();
+        return session is { NeedsModelsScope: false } ? session.AccessToken : null;
     }
 }
