@@ -197,6 +197,21 @@ public sealed class ShellPageTests
     }
 
     [Fact]
+    public void Profile_and_Settings_keep_each_others_token_and_pocket_key()
+    {
+        using var host = new ShellHost();
+        host.Shell.Profile.GitHubToken = "ghp_profile";
+        host.Shell.Profile.GitHubLogin = "ada";
+        host.Shell.Profile.PocketApiKey = "pk_profile";
+        host.Shell.Profile.SaveCommand.Execute(null);
+
+        host.Shell.Settings.SaveCommand.Execute(null);
+
+        var stored = host.Store.Load();
+        Assert.Equal(("ghp_profile", "ada", "pk_profile"), (stored.GitHubToken, stored.GitHubLogin, stored.PocketApiKey));
+    }
+
+    [Fact]
     public void Help_tour_opens_on_first_launch_and_finishing_it_is_saved()
     {
         using var host = new ShellHost(tutorialCompleted: false);

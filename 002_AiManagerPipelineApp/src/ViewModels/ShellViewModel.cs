@@ -234,6 +234,12 @@ public sealed class ShellViewModel : ObservableObject
             item.RefreshLabel();
         }
 
+        // Profile and Settings both edit these three; each page shows what the other saved, so
+        // its next Save keeps them.
+        Profile.GitHubToken = Settings.GitHubToken = settings.GitHubToken;
+        Profile.GitHubLogin = Settings.GitHubLogin = settings.GitHubLogin;
+        Profile.PocketApiKey = Settings.PocketApiKey = settings.PocketApiKey;
+
         // Connector badges read the settings when listed.
         Integrations.Refresh();
         if (workspaceChanged)
