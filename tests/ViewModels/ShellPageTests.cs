@@ -124,18 +124,16 @@ public sealed class ShellPageTests
     {
         using var host = new ShellHost();
         var projects = host.Shell.Projects;
-        foreach (var name in new[] { "Mobile Notes", "Web Notes" })
+        foreach (var (name, tags) in new[] { ("Mobile Notes", " mobile, ,notes "), ("Web Notes", "") })
         {
             projects.NewProjectName = name;
+            projects.NewProjectTags = tags;
             projects.CreateProjectCommand.Execute(null);
             projects.TranscriptText = Meeting;
             projects.ImportTranscriptCommand.Execute(null);
         }
 
-        // No page edits tags; they live in the project's metadata file.
-        var mobile = projects.Projects.Single(p => p.Slug == "mobile-notes");
-        mobile.Tags.Add("mobile");
-        new WorkspaceProjectRepository(host.Workspace).Save(mobile);
+        Assert.Equal(["mobile", "notes"], new WorkspaceProjectRepository(host.Workspace).GetBySlug("mobile-notes")!.Tags);
 
         var dashboard = host.Shell.Dashboard;
         dashboard.RefreshCommand.Execute(null);

@@ -229,6 +229,7 @@ public sealed class Loc : INotifyPropertyChanged
             ["Projects_Title"] = ("Projects", "Projekte"),
             ["Projects_Template"] = ("Template", "Vorlage"),
             ["Projects_NewNameTooltip"] = ("New project name", "Name des neuen Projekts"),
+            ["Projects_TagsTooltip"] = ("Optional tags, comma-separated", "Optionale Tags, durch Kommas getrennt"),
             ["Projects_Selected"] = ("Selected: ", "Ausgewählt: "),
             ["Projects_None"] = ("(none)", "(keins)"),
             ["Projects_RepoSection"] = ("Reference repository (context)", "Referenz-Repository (Kontext)"),

@@ -26,6 +26,7 @@ public sealed class ProjectsViewModel : ObservableObject
     private Transcript? _transcript;
     private ProjectTemplate? _selectedTemplate;
     private string _newProjectName = string.Empty;
+    private string _newProjectTags = string.Empty;
     private string _transcriptText = string.Empty;
     private string _repositoryUrl = string.Empty;
     private string _repositoryPath = string.Empty;
@@ -109,6 +110,13 @@ public sealed class ProjectsViewModel : ObservableObject
         set => SetProperty(ref _newProjectName, value);
     }
 
+    /// <summary>Optional comma-separated tags for the new project, read by the Dashboard's tag filter.</summary>
+    public string NewProjectTags
+    {
+        get => _newProjectTags;
+        set => SetProperty(ref _newProjectTags, value);
+    }
+
     public string TranscriptText
     {
         get => _transcriptText;
@@ -179,7 +187,10 @@ public sealed class ProjectsViewModel : ObservableObject
         try
         {
             var project = _workflow.CreateProject(name, SelectedTemplate?.Id ?? "blank");
+            project.Tags = NewProjectTags.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList();
+            _workflow.Repository.Save(project);
             NewProjectName = string.Empty;
+            NewProjectTags = string.Empty;
             Projects.Add(project);
             SelectedProject = project;
             StatusMessage = $"Project '{project.Name}' created.";
