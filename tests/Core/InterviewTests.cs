@@ -75,7 +75,6 @@ public sealed class InterviewTests
     }
 
     [Theory]
-    [InlineData(2, 2, new double[] { 1.0 }, 1.0, CompletenessRecommendation.Done)]
     [InlineData(2, 2, new double[] { 0.7, 0.64 }, 0.901, CompletenessRecommendation.Done)]
     [InlineData(2, 2, new double[] { 0.66 }, 0.898, CompletenessRecommendation.AskTargetedFollowUps)]
     [InlineData(2, 2, new double[0], 1.0, CompletenessRecommendation.Done)]

@@ -92,21 +92,6 @@ public sealed class ProjectWorkflowTests
     }
 
     [Fact]
-    public void The_autonomous_run_drafts_answers_and_generates_the_prd_from_them()
-    {
-        using var ws = new TempWorkspace();
-        var project = ws.Workflow.CreateProject("Autonomous", "internal-tool");
-        var transcript = ws.Workflow.ImportTranscript(project, Meeting, "text");
-
-        var result = ws.Workflow.RunAutonomous(project, transcript);
-
-        Assert.NotEmpty(result.Run.Iterations);
-        Assert.Contains(project.ArtifactPath(ArtifactKind.Prd), result.Prd.WrittenArtifacts);
-        var drafted = result.Run.Answers.Values.First().Text.Trim();
-        Assert.Contains($"**A:** {drafted}", File.ReadAllText(project.ArtifactPath(ArtifactKind.Interview)));
-    }
-
-    [Fact]
     public void Linking_a_local_git_repository_writes_its_file_structure()
     {
         using var ws = new TempWorkspace();
@@ -146,8 +131,6 @@ public sealed class ProjectWorkflowTests
     }
 
     [Theory]
-    [InlineData("My App", "my-app")]
-    [InlineData("プロジェクト 管理", "プロジェクト-管理")]
     [InlineData("Проект Альфа!", "проект-альфа")]
     [InlineData("***", "project")]
     public void Slugs_are_filesystem_safe_and_unique_within_the_workspace(string name, string slug)

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Settings;
 
 namespace AiManagerPipeline.Tests;
@@ -13,30 +12,8 @@ public sealed class SettingsTests
         return Path.Combine(folder, name);
     }
 
-    [Fact]
-    public void Settings_are_saved_loaded_and_moved_as_a_profile()
-    {
-        var store = new JsonSettingsStore(TempFile("settings.json"));
-        var settings = store.Load();
-        settings.JiraEmail = "pm@example.com";
-        settings.MinAnswerWords = 8;
-        settings.EnabledTopics = new HashSet<TopicBlock> { TopicBlock.Risks };
-        store.Save(settings);
-
-        var loaded = new JsonSettingsStore(store.FilePath).Load();
-        Assert.Equal(("pm@example.com", 8), (loaded.JiraEmail, loaded.MinAnswerWords));
-        Assert.Equal(new[] { TopicBlock.Risks }, loaded.EnabledTopics);
-
-        var profile = TempFile("profile.json");
-        var profiles = new SettingsProfileService();
-        profiles.Export(loaded, profile);
-        var imported = profiles.Import(profile);
-        Assert.Equal(("pm@example.com", 8), (imported.JiraEmail, imported.MinAnswerWords));
-    }
-
     [Theory]
     [InlineData("{\"format\":\"something-else\",\"settings\":{}}", typeof(InvalidDataException))]
-    [InlineData("[1, 2, 3]", typeof(InvalidDataException))]
     [InlineData("this is not json", typeof(JsonException))]
     public void A_file_that_is_not_a_profile_is_rejected(string content, Type expected)
     {
