@@ -1,3 +1,4 @@
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -7,8 +8,8 @@ namespace AiManagerPipeline.Core.Llm;
 
 /// <summary>
 /// GitHub Models chat completions with the signed-in session's token when it holds the models scope,
-/// else the GitHub token in the settings. A missing token or a failed call
-/// gives a degraded result carrying the reason rather than an exception, so the page can show it.
+/// else the GitHub token in the settings. A missing token or a failed call gives a degraded result
+/// carrying the reason rather than an exception, so the page can show it.
 /// </summary>
 public sealed class GitHubModelsLlmProvider : ILlmProvider
 {
@@ -18,7 +19,7 @@ public sealed class GitHubModelsLlmProvider : ILlmProvider
     private readonly AppSettings _settings;
     private readonly string _token;
 
-    public GitHubModelsLlmProvider(AppSettings settings, string? sessionToken = null)
+    public GitHubModelsLlmProvider(AppSettings settings, string? sessionToken)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
         _token = string.IsNullOrWhiteSpace(sessionToken) ? settings.GitHubToken : sessionToken;
@@ -45,7 +46,7 @@ public sealed class GitHubModelsLlmProvider : ILlmProvider
                 {
                     Content = JsonContent.Create(new ChatRequest(model, messages.Select(m => new ChatMessage(m.Role, m.Content)).ToList())),
                 };
-                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _token.Trim());
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _token.Trim());
 
                 using var response = await Http.SendAsync(request, cancellationToken).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)

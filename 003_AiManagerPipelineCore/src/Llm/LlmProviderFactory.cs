@@ -28,12 +28,12 @@ public static class LlmProviderFactory
     }
 
     /// <summary>
-    /// The access token of the session App.xaml.cs stores beside the settings, when it was signed in
-    /// with the models scope; read on each call and never copied into the settings.
+    /// The access token of the session App.xaml.cs stores beside the settings, when it is valid and
+    /// was signed in with the models scope; read on each call and never copied into the settings.
     /// </summary>
     private static string? SessionModelsToken()
     {
         var session = SecureTokenStoreFactory.Create(AppPaths.SessionFile).Load();
-        return session is { NeedsModelsScope: false } ? session.AccessToken : null;
+        return session is { IsValid: true, NeedsModelsScope: false } ? session.AccessToken : null;
     }
 }
