@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using AiManagerPipeline.Core.Settings;
@@ -14,16 +13,13 @@ public sealed class GitHubIssuesWorkItemSource : IWorkItemSource
 {
     private const string ApiBase = "https://api.github.com";
 
-    // One client for all connectors without a handler, so a fresh connector per call opens no new sockets.
-    private static readonly HttpClient SharedHttp = new();
-
     private readonly AppSettings _settings;
     private readonly HttpClient _http;
 
     public GitHubIssuesWorkItemSource(AppSettings settings, HttpMessageHandler? handler = null)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
-        _http = handler is null ? SharedHttp : new HttpClient(handler, disposeHandler: false);
+        _http = ConnectorHttp.ClientFor(handler);
     }
 
     public WorkItemSourceDescriptor Descriptor { get; } = new()
@@ -100,24 +96,8 @@ public sealed class GitHubIssuesWorkItemSource : IWorkItemSource
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/vnd.github+json"));
         // The GitHub API rejects requests that carry no User-Agent.
         request.Headers.UserAgent.ParseAdd("AiManagerPipeline/1.0");
-        using var response = await _http.SendAsync(request, cancellationToken).ConfigureAwait(false);
-        if (response.StatusCode == HttpStatusCode.NotFound)
-        {
-            throw new InvalidOperationException(notFoundMessage);
-        }
-
-        if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
-        {
-            throw new HttpRequestException($"GitHub rejected the token ({(int)response.StatusCode}).", null, response.StatusCode);
-        }
-
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new HttpRequestException($"GitHub returned {(int)response.StatusCode}.", null, response.StatusCode);
-        }
-
-        var body = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-        return JsonNode.Parse(body) ?? throw new HttpRequestException("GitHub returned an empty response.");
+        return await ConnectorHttp.SendAsync(_http, request, "GitHub", "GitHub rejected the token", notFoundMessage, cancellationToken)
+            .ConfigureAwait(false);
     }
 
     private WorkItem ToWorkItem(JsonNode issue, string repository)

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -14,16 +13,13 @@ public sealed class JiraWorkItemSource : IWorkItemSource
 {
     private const string Fields = "summary,description,issuetype,status,labels";
 
-    // One client for all connectors without a handler, so a fresh connector per call opens no new sockets.
-    private static readonly HttpClient SharedHttp = new();
-
     private readonly AppSettings _settings;
     private readonly HttpClient _http;
 
     public JiraWorkItemSource(AppSettings settings, HttpMessageHandler? handler = null)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
-        _http = handler is null ? SharedHttp : new HttpClient(handler, disposeHandler: false);
+        _http = ConnectorHttp.ClientFor(handler);
     }
 
     public WorkItemSourceDescriptor Descriptor { get; } = new()
@@ -76,24 +72,8 @@ public sealed class JiraWorkItemSource : IWorkItemSource
         var credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{_settings.JiraEmail.Trim()}:{_settings.JiraApiToken.Trim()}"));
         request.Headers.Authorization = new AuthenticationHeaderValue("Basic", credentials);
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-        using var response = await _http.SendAsync(request, cancellationToken).ConfigureAwait(false);
-        if (response.StatusCode == HttpStatusCode.NotFound)
-        {
-            throw new InvalidOperationException(notFoundMessage);
-        }
-
-        if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
-        {
-            throw new HttpRequestException($"Jira rejected the credentials ({(int)response.StatusCode}).", null, response.StatusCode);
-        }
-
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new HttpRequestException($"Jira returned {(int)response.StatusCode}.", null, response.StatusCode);
-        }
-
-        var body = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-        return JsonNode.Parse(body) ?? throw new HttpRequestException("Jira returned an empty response.");
+        return await ConnectorHttp.SendAsync(_http, request, "Jira", "Jira rejected the credentials", notFoundMessage, cancellationToken)
+            .ConfigureAwait(false);
     }
 
     private string BaseUrl => _settings.JiraBaseUrl.Trim().TrimEnd('/');

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
@@ -37,16 +36,13 @@ public sealed class WizWorkItemSource : IWorkItemSource
         }
         """;
 
-    // One client for all connectors without a handler, so a fresh connector per call opens no new sockets.
-    private static readonly HttpClient SharedHttp = new();
-
     private readonly AppSettings _settings;
     private readonly HttpClient _http;
 
     public WizWorkItemSource(AppSettings settings, HttpMessageHandler? handler = null)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
-        _http = handler is null ? SharedHttp : new HttpClient(handler, disposeHandler: false);
+        _http = ConnectorHttp.ClientFor(handler);
     }
 
     public WorkItemSourceDescriptor Descriptor { get; } = new()
@@ -130,22 +126,11 @@ public sealed class WizWorkItemSource : IWorkItemSource
             : throw new HttpRequestException("Wiz returned no access token.");
     }
 
-    private async Task<JsonNode> SendAsync(HttpRequestMessage request, string rejectedMessage, CancellationToken cancellationToken)
+    // No not-found message: a missing issue comes back as an empty node list, not a 404.
+    private Task<JsonNode> SendAsync(HttpRequestMessage request, string rejectedMessage, CancellationToken cancellationToken)
     {
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-        using var response = await _http.SendAsync(request, cancellationToken).ConfigureAwait(false);
-        if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
-        {
-            throw new HttpRequestException($"{rejectedMessage} ({(int)response.StatusCode}).", null, response.StatusCode);
-        }
-
-        if (!response.IsSuccessStatusCode)
-        {
-            throw new HttpRequestException($"Wiz returned {(int)response.StatusCode}.", null, response.StatusCode);
-        }
-
-        var body = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-        return JsonNode.Parse(body) ?? throw new HttpRequestException("Wiz returned an empty response.");
+        return ConnectorHttp.SendAsync(_http, request, "Wiz", rejectedMessage, null, cancellationToken);
     }
 
     // The text carries what a remediation spec needs: the finding, its severity, the affected
