@@ -68,9 +68,12 @@ public sealed class LlmTests
         var appData = Directory.CreateTempSubdirectory("amp-appdata-").FullName;
         var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+        // Windows ignores the variable, so the path may be the user's own session: keep it to put back.
+        var sessionFile = AppPaths.SessionFile;
+        var existing = File.Exists(sessionFile) ? File.ReadAllBytes(sessionFile) : null;
         try
         {
-            SecureTokenStoreFactory.Create(AppPaths.SessionFile)
+            SecureTokenStoreFactory.Create(sessionFile)
                 .Save(new GitHubSession("octocat", 1, GitHubOAuthConfig.ModelsScopes, "gho_session", DateTimeOffset.UtcNow));
             var (page, _) = NewPage(baseUrl);
             page.GitHubToken = string.Empty;
@@ -80,6 +83,15 @@ public sealed class LlmTests
         }
         finally
         {
+            if (existing is not null)
+            {
+                File.WriteAllBytes(sessionFile, existing);
+            }
+            else if (File.Exists(sessionFile))
+            {
+                File.Delete(sessionFile);
+            }
+
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
             Directory.Delete(appData, recursive: true);
             await app.DisposeAsync();
