@@ -22,8 +22,6 @@ public sealed class ProjectsViewModel : ObservableObject
     private readonly IFilePicker _filePicker;
     private readonly Action _showInterview;
     private Project? _selectedProject;
-    /// <summary>The selected project's transcript, as the last import or load returned it.</summary>
-    private Transcript? _transcript;
     private ProjectTemplate? _selectedTemplate;
     private string _newProjectName = string.Empty;
     private string _newProjectTags = string.Empty;
@@ -168,10 +166,10 @@ public sealed class ProjectsViewModel : ObservableObject
         RepositoryUrl = project?.RepositoryUrl ?? string.Empty;
         RepositoryPath = project?.RepositoryPath ?? string.Empty;
         RepositoryBranch = project?.RepositoryBranch ?? string.Empty;
-        _transcript = project is null ? null : _workflow.LoadTranscript(project);
-        if (project is not null && _transcript is not null)
+        var transcript = project is null ? null : _workflow.LoadTranscript(project);
+        if (project is not null && transcript is not null)
         {
-            FillQuestions(project, _transcript);
+            FillQuestions(project, transcript);
         }
     }
 
@@ -261,10 +259,10 @@ public sealed class ProjectsViewModel : ObservableObject
 
         try
         {
-            _transcript = _workflow.ImportTranscript(project, text, sourceType);
+            var transcript = _workflow.ImportTranscript(project, text, sourceType);
             Questions.Clear();
-            FillQuestions(project, _transcript);
-            StatusMessage = $"Transcript imported into '{project.Name}' ({_transcript.WordCount} words, {Questions.Count} question(s)).";
+            FillQuestions(project, transcript);
+            StatusMessage = $"Transcript imported into '{project.Name}' ({transcript.WordCount} words, {Questions.Count} question(s)).";
             return true;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -416,7 +414,9 @@ public sealed class ProjectsViewModel : ObservableObject
     private bool TryGetTranscript([NotNullWhen(true)] out Project? project, [NotNullWhen(true)] out Transcript? transcript)
     {
         project = SelectedProject;
-        transcript = _transcript;
+        // Read from disk each time: the Pocket and Integrations pages and the webhook import into
+        // the selected project too.
+        transcript = project is null ? null : _workflow.LoadTranscript(project);
         if (project is null)
         {
             StatusMessage = "Select a project first.";
