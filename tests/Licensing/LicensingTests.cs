@@ -4,6 +4,7 @@ using AiManagerPipeline.Core.Llm;
 using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Core.Updates;
 using AiManagerPipeline.Stubs;
+using AiManagerPipeline.Tests.TestSupport;
 
 namespace AiManagerPipeline.Tests.Licensing;
 
@@ -19,10 +20,7 @@ public sealed class LicensingTests
             page.LicenseKey = " amp abcde 12345-fghij67890 ";
 
             page.RegisterLicenseCommand.Execute(null);
-            for (var i = 0; i < 200 && page.LicenseStatus.StartsWith("Activating", StringComparison.Ordinal); i++)
-            {
-                await Task.Delay(50);
-            }
+            await Poll.Until(() => !page.LicenseStatus.StartsWith("Activating", StringComparison.Ordinal));
 
             Assert.Equal("AMP-ABCDE-12345-FGHIJ-67890", page.LicenseKey);
             Assert.StartsWith("License not activated: ", page.LicenseStatus);

@@ -5,6 +5,7 @@ using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Core.Storage;
 using AiManagerPipeline.Core.Templates;
 using AiManagerPipeline.Stubs;
+using AiManagerPipeline.Tests.TestSupport;
 
 namespace AiManagerPipeline.Tests.Llm;
 
@@ -149,10 +150,7 @@ public sealed class LlmTests
     {
         page.TestLlmCommand.Execute(null);
         // TestLlm is async void: wait, bounded, for it to replace its "Testing" message.
-        for (var i = 0; i < 200 && page.StatusMessage.StartsWith("Testing", StringComparison.Ordinal); i++)
-        {
-            await Task.Delay(50);
-        }
+        await Poll.Until(() => !page.StatusMessage.StartsWith("Testing", StringComparison.Ordinal));
 
         return page.StatusMessage;
     }

@@ -9,6 +9,7 @@ using AiManagerPipeline.Core;
 using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Stubs;
+using AiManagerPipeline.Tests.TestSupport;
 
 namespace AiManagerPipeline.Tests.Pocket;
 
@@ -27,7 +28,7 @@ public sealed class PocketTests
             var (page, workflow, project) = NewPage(baseUrl);
 
             page.LoadRecordingsCommand.Execute(null);
-            await Until(() => !page.IsBusy);
+            Assert.True(await Poll.Until(() => !page.IsBusy), page.StatusMessage);
             Assert.Equal("Loaded 3 recording(s). Tick the ones to import.", page.StatusMessage);
             Assert.Equal(["rec_idea_0314", "rec_standup_0312", "rec_customer_0310"], page.Recordings.Select(r => r.Recording.Id));
 
@@ -41,7 +42,7 @@ public sealed class PocketTests
 
             Assert.Equal(3, requeried);
             page.ImportSelectedCommand.Execute(null);
-            await Until(() => !page.IsBusy);
+            Assert.True(await Poll.Until(() => !page.IsBusy), page.StatusMessage);
 
             Assert.Equal("Imported 2 transcript(s); skipped 1 without a ready transcript.", page.StatusMessage);
             var text = workflow.LoadTranscript(project)!.RawText;
@@ -67,7 +68,7 @@ public sealed class PocketTests
             var (page, _, _) = NewPage(baseUrl, s => s.PocketApiKey = key);
 
             page.LoadRecordingsCommand.Execute(null);
-            await Until(() => !page.IsBusy);
+            Assert.True(await Poll.Until(() => !page.IsBusy), page.StatusMessage);
 
             Assert.Equal(expected, page.StatusMessage);
             Assert.Empty(page.Recordings);
@@ -89,7 +90,7 @@ public sealed class PocketTests
             Assert.True(page.IsWebhookRunning);
 
             Assert.Equal(200, await SendThroughStandIn(baseUrl, "rec_customer_0310", page.WebhookEndpoint));
-            await Until(() => page.StatusMessage.StartsWith("Auto-imported", StringComparison.Ordinal));
+            Assert.True(await Poll.Until(() => page.StatusMessage.StartsWith("Auto-imported", StringComparison.Ordinal)), page.StatusMessage);
 
             Assert.Equal($"Auto-imported 'Customer call: invoice export' into '{project.Name}' via webhook.", page.StatusMessage);
             Assert.Contains("Lena: Would a monthly export button", workflow.LoadTranscript(project)!.RawText);
@@ -116,7 +117,7 @@ public sealed class PocketTests
             page.ToggleWebhookCommand.Execute(null);
 
             Assert.Equal(200, await SendThroughStandIn(baseUrl, "rec_standup_0312", page.WebhookEndpoint));
-            await Until(() => page.StatusMessage.StartsWith("Auto-import ", StringComparison.Ordinal));
+            Assert.True(await Poll.Until(() => page.StatusMessage.StartsWith("Auto-import ", StringComparison.Ordinal)), page.StatusMessage);
 
             Assert.Equal("Auto-import project 'no-such-project' not found. Check the slug in Settings.", page.StatusMessage);
             Assert.Null(workflow.LoadTranscript(project));
@@ -187,16 +188,5 @@ public sealed class PocketTests
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         return port;
-    }
-
-    // The page's commands are async void: poll what they set, within a bound.
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++)
-        {
-            await Task.Delay(50);
-        }
-
-        Assert.True(done(), "The page did not finish in time.");
     }
 }

@@ -44,17 +44,6 @@ internal sealed class ShellHost : IDisposable
 
     public ShellViewModel Shell { get; }
 
-    /// <summary>Polls a condition that an async void command sets, for at most 15 seconds.</summary>
-    public static async Task<bool> Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 300 && !condition(); i++)
-        {
-            await Task.Delay(50);
-        }
-
-        return condition();
-    }
-
     public void Dispose()
     {
         Auth.Dispose();

@@ -37,18 +37,18 @@ public sealed class ShellPageTests
             shell.Profile.PropertyChanged += (_, e) => profileChanges.Add(e.PropertyName);
 
             shell.Login.LoginCommand.Execute(null);
-            Assert.True(await ShellHost.Until(() => shell.Login.UserCode.Length > 0), shell.Login.StatusMessage);
+            Assert.True(await Poll.Until(() => shell.Login.UserCode.Length > 0), shell.Login.StatusMessage);
             // Approve as the user would on the verification page.
             using var http = new HttpClient();
             using var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["user_code"] = shell.Login.UserCode });
             (await http.PostAsync(shell.Login.VerificationUri, form)).EnsureSuccessStatusCode();
 
-            Assert.True(await ShellHost.Until(() => shell.IsLoggedIn), shell.Login.StatusMessage);
+            Assert.True(await Poll.Until(() => shell.IsLoggedIn), shell.Login.StatusMessage);
             Assert.Same(shell.Projects, shell.CurrentPage);
             // The Profile page's session mirror is told to read the new session.
             Assert.Contains(nameof(ProfileViewModel.SessionLogin), profileChanges);
             Assert.Equal("octo-pm", shell.Profile.SessionLogin);
-            Assert.True(await ShellHost.Until(() => shell.IsUpdateAvailable), shell.StatusMessage);
+            Assert.True(await Poll.Until(() => shell.IsUpdateAvailable), shell.StatusMessage);
             Assert.Contains("1.2.0", shell.UpdateText);
             shell.DismissUpdateCommand.Execute(null);
             Assert.False(shell.IsUpdateAvailable);
