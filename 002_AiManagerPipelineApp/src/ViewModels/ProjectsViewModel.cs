@@ -334,9 +334,7 @@ public sealed class ProjectsViewModel : ObservableObject
 
         try
         {
-            var result = _workflow.GeneratePrd(project, transcript, Asked(), Answers());
-            var findings = result.AgentResults.Sum(a => a.Findings.Count);
-            StatusMessage = string.Format(Loc.T("Interview_PrdGenerated"), result.WrittenArtifacts.Count, result.Completeness.Score, findings);
+            StatusMessage = PrdGenerated(_workflow.GeneratePrd(project, transcript, Asked(), Answers()));
         }
         catch (IOException ex)
         {
@@ -364,9 +362,7 @@ public sealed class ProjectsViewModel : ObservableObject
                 });
             }
 
-            StatusMessage = $"Autonomous run drafted {result.Run.Answers.Count} answer(s); "
-                + string.Format(Loc.T("Interview_PrdGenerated"), result.Prd.WrittenArtifacts.Count, result.Prd.Completeness.Score,
-                    result.Prd.AgentResults.Sum(a => a.Findings.Count));
+            StatusMessage = $"Autonomous run drafted {result.Run.Answers.Count} answer(s); {PrdGenerated(result.Prd)}";
         }
         catch (IOException ex)
         {
@@ -448,6 +444,10 @@ public sealed class ProjectsViewModel : ObservableObject
 
         return true;
     }
+
+    private static string PrdGenerated(PrdGenerationResult result) =>
+        string.Format(Loc.T("Interview_PrdGenerated"), result.WrittenArtifacts.Count, result.Completeness.Score,
+            result.AgentResults.Sum(a => a.Findings.Count));
 
     private List<InterviewQuestion> Asked() => Questions.Select(q => q.Question).ToList();
 
