@@ -5,7 +5,6 @@ using AiManagerPipeline.Core.Git;
 using AiManagerPipeline.Core.Integrations;
 using AiManagerPipeline.Core.Interview;
 using AiManagerPipeline.Core.KnowledgeBase;
-using AiManagerPipeline.Core.Llm;
 using AiManagerPipeline.Core.Markdown;
 using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Platform;
@@ -32,7 +31,6 @@ public sealed class ProjectWorkflowService
     private readonly RuleBasedAgentOrchestrator _orchestrator = new();
     private readonly MarkdownGenerator _markdown = new();
     private readonly PrdDocumentGenerator _documents = new();
-    private readonly ProcessRunner _runner = new();
 
     public ProjectWorkflowService(AppSettings settings, HttpMessageHandler? httpHandler = null)
     {
@@ -205,8 +203,9 @@ public sealed class ProjectWorkflowService
         var repository = Repository;
         repository.Save(project);
 
-        var result = new GitRepositoryUpdater(_runner).Update(project.RepositoryPath, project.RepositoryBranch);
-        var files = TrackedFiles(project.RepositoryPath);
+        var git = new GitRepositoryUpdater();
+        var result = git.Update(project.RepositoryPath, project.RepositoryBranch);
+        var files = git.TrackedFiles(project.RepositoryPath);
         if (files is not null)
         {
             repository.WriteArtifact(project, ArtifactKind.RepositoryContext, RenderRepositoryContext(project, files));
@@ -268,26 +267,6 @@ public sealed class ProjectWorkflowService
 
     private InterviewOptions OptionsFor(Project project) =>
         InterviewOptions.From(Settings, _templates.GetById(project.TemplateId));
-
-    /// <summary>The files git tracks under the path, or null when the path is no git work tree.</summary>
-    private IReadOnlyList<string>? TrackedFiles(string path)
-    {
-        if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
-        {
-            return null;
-        }
-
-        // The trailing separator is trimmed so it cannot escape the closing quote; quotepath=off
-        // lists non-ASCII names as they are.
-        var folder = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
-        var listing = _runner.Run("git", $"-C \"{folder}\" -c core.quotepath=off ls-files");
-        if (!listing.Started || listing.ExitCode != 0)
-        {
-            return null;
-        }
-
-        return listing.StandardOutput.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-    }
 
     /// <summary>The linked repository and its tracked files as an indented tree in path order.</summary>
     private static string RenderRepositoryContext(Project project, IReadOnlyList<string> files)

@@ -106,6 +106,24 @@ public sealed class GitRepositoryUpdater
         return new GitUpdateResult(GitUpdateStatus.Updated, target, $"Pulled latest changes for branch '{target}'.");
     }
 
+    /// <summary>The files git tracks under the path, or null when the path is no git work tree.</summary>
+    internal IReadOnlyList<string>? TrackedFiles(string path)
+    {
+        if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+        {
+            return null;
+        }
+
+        // quotepath=off lists non-ASCII names as they are.
+        var listing = Run("-c core.quotepath=off ls-files", path, CancellationToken.None);
+        if (!listing.Started || listing.ExitCode != 0)
+        {
+            return null;
+        }
+
+        return listing.StandardOutput.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+    }
+
     private ProcessRunResult Run(string arguments, string workingDirectory, CancellationToken cancellationToken)
     {
         // git's own -C flag targets the repository instead of the runner's default directory.
