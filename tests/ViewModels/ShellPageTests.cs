@@ -223,30 +223,41 @@ public sealed class ShellPageTests
     }
 
     [Fact]
-    public void Integrations_page_enables_its_commands_as_the_selection_changes()
+    public async Task Integrations_page_fetches_a_jira_bug_and_imports_it_as_a_bug_spec()
     {
-        using var host = new ShellHost();
-        host.Shell.Projects.NewProjectName = "Tickets";
-        host.Shell.Projects.CreateProjectCommand.Execute(null);
-        var page = host.Shell.Integrations;
-        page.Refresh();
+        var (app, baseUrl) = await StubServer.StartAsync();
+        try
+        {
+            // The Jira stand-in with an account of stubs/data/jira.json.
+            using var host = new ShellHost(configure: s =>
+                (s.JiraBaseUrl, s.JiraEmail, s.JiraApiToken) = (baseUrl + "/jira", "pm@example.com", "jira-token-pm"));
+            host.Shell.Projects.NewProjectName = "Tickets";
+            host.Shell.Projects.CreateProjectCommand.Execute(null);
+            var page = host.Shell.Integrations;
+            page.Refresh();
 
-        page.SelectedSource = page.Sources.First(s => s.Descriptor.SupportsSearch);
-        Assert.False(page.FetchCommand.CanExecute(null));
-        Assert.True(page.SearchCommand.CanExecute(null));
-        page.IdentifierText = "PM-1";
-        Assert.True(page.FetchCommand.CanExecute(null));
+            page.SelectedSource = page.Sources.Single(s => s.Id == "jira");
+            Assert.False(page.FetchCommand.CanExecute(null));
+            Assert.True(page.SearchCommand.CanExecute(null));
+            page.IdentifierText = "PROJ-2";
+            Assert.True(page.FetchCommand.CanExecute(null));
+            Assert.False(page.ImportCommand.CanExecute(null));
 
-        Assert.False(page.ImportCommand.CanExecute(null));
-        var row = new WorkItemResultViewModel(new WorkItem { SourceId = page.SelectedSource.Id, Id = "PM-1", Title = "Crash", Type = WorkItemType.Bug });
-        page.Results.Add(row);
-        page.SelectedResult = row;
-        Assert.True(page.ImportCommand.CanExecute(null));
-        Assert.Equal(WorkItemImportMode.BugSpec, page.Mode);
+            page.FetchCommand.Execute(null);
+            Assert.True(await Poll.Until(() => !page.IsBusy && page.SelectedResult is not null), page.StatusMessage);
+            Assert.True(page.ImportCommand.CanExecute(null));
+            Assert.Equal(WorkItemImportMode.BugSpec, page.Mode);
+            page.ImportCommand.Execute(null);
+            Assert.True(File.Exists(Path.Combine(page.SelectedProject!.DocsPath, "bug-spec-proj-2.md")), page.StatusMessage);
 
-        page.SelectedSource = null;
-        Assert.False(page.FetchCommand.CanExecute(null));
-        Assert.False(page.SearchCommand.CanExecute(null));
-        Assert.False(page.ImportCommand.CanExecute(null));
+            page.SelectedSource = null;
+            Assert.False(page.FetchCommand.CanExecute(null));
+            Assert.False(page.SearchCommand.CanExecute(null));
+            Assert.False(page.ImportCommand.CanExecute(null));
+        }
+        finally
+        {
+            await app.DisposeAsync();
+        }
     }
 }
