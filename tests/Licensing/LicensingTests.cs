@@ -48,12 +48,12 @@ public sealed class LicensingTests
     }
 
     [Theory]
-    [InlineData(true, "beta", "1.2.0", "1.3.0-beta.1")]
-    [InlineData(true, "stable", "1.2.0", null)]
-    [InlineData(true, "stable", "v1.10.0", null)]
-    [InlineData(true, "nightly", "1.0.0", null)]
-    [InlineData(false, "stable", "1.0.0", null)]
-    public async Task Update_check_offers_only_a_newer_version_on_the_channel(bool withServer, string channel, string current, string? expected)
+    [InlineData(true, "beta", "1.2.0", "1.3.0-beta.1", null)]
+    [InlineData(true, "stable", "1.2.0", null, "Version 1.2.0 is the newest on the stable channel.")]
+    [InlineData(true, "stable", "v1.10.0", null, "Version v1.10.0 is the newest on the stable channel.")]
+    [InlineData(true, "nightly", "1.0.0", null, "Update server returned 404.")]
+    [InlineData(false, "stable", "1.0.0", null, null)]
+    public async Task Update_check_offers_only_a_newer_version_on_the_channel(bool withServer, string channel, string current, string? expected, string? message)
     {
         var (app, baseUrl) = await StubServer.StartAsync();
         try
@@ -64,6 +64,7 @@ public sealed class LicensingTests
 
             Assert.Equal(expected is not null, result.UpdateAvailable);
             Assert.Equal(expected, result.Version);
+            Assert.Equal(message, result.Message);
         }
         finally
         {
