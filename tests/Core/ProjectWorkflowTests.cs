@@ -1,7 +1,7 @@
-using System.Diagnostics;
 using AiManagerPipeline.Core;
 using AiManagerPipeline.Core.Git;
 using AiManagerPipeline.Core.Interview;
+using AiManagerPipeline.Core.Llm;
 using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Requirements;
 using AiManagerPipeline.Core.Storage;
@@ -100,9 +100,9 @@ public sealed class ProjectWorkflowTests
         Directory.CreateDirectory(Path.Combine(repo, "src"));
         File.WriteAllText(Path.Combine(repo, "README.md"), "# App");
         File.WriteAllText(Path.Combine(repo, "src", "App.cs"), "class App {}");
-        Git(repo, "init", "-q", "-b", "main");
-        Git(repo, "add", ".");
-        Git(repo, "-c", "user.name=Test", "-c", "user.email=test@example.com", "commit", "-q", "-m", "first");
+        Git(repo, "init -q -b main");
+        Git(repo, "add .");
+        Git(repo, "-c user.name=Test -c user.email=test@example.com commit -q -m first");
 
         var result = ws.Workflow.LinkRepository(project, "https://github.com/acme/app", repo, "main");
 
@@ -178,16 +178,7 @@ public sealed class ProjectWorkflowTests
         Assert.Equal(combined.CleanedText, ws.Workflow.LoadTranscript(project)!.CleanedText);
     }
 
-    private static void Git(string folder, params string[] args)
-    {
-        var start = new ProcessStartInfo("git") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in args)
-        {
-            start.ArgumentList.Add(arg);
-        }
-
-        using var process = Process.Start(start)!;
-        process.WaitForExit();
-        Assert.Equal(0, process.ExitCode);
-    }
+    // The runner takes no working folder, so git is told it with -C.
+    private static void Git(string folder, string arguments) =>
+        Assert.Equal(0, new ProcessRunner().Run("git", $"-C \"{folder}\" {arguments}").ExitCode);
 }
