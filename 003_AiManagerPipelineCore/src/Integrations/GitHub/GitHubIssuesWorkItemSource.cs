@@ -88,7 +88,7 @@ public sealed class GitHubIssuesWorkItemSource : IWorkItemSource
     {
         if (!IsConfigured)
         {
-            throw new InvalidOperationException("GitHub Issues is not configured: sign in with GitHub or set a GitHub token in Settings.");
+            throw new InvalidOperationException("GitHub Issues is not configured: set a GitHub token in Settings (or Use GitHub CLI).");
         }
 
         using var request = new HttpRequestMessage(HttpMethod.Get, url);

@@ -97,7 +97,7 @@ public sealed class JiraWorkItemSource : IWorkItemSource
         };
     }
 
-    // Sub-tasks and other custom types read as tasks; only unknown or missing types stay Unknown.
+    // Sub-tasks read as tasks; custom types and a missing type stay Unknown.
     private static WorkItemType MapType(string? issueType) => issueType?.Trim().ToLowerInvariant() switch
     {
         "bug" => WorkItemType.Bug,
