@@ -272,12 +272,7 @@ public sealed class ProjectWorkflowService
     private static string RenderRepositoryContext(Project project, IReadOnlyList<string> files)
     {
         var sb = new StringBuilder();
-        sb.AppendLine("---");
-        sb.AppendLine("title: Repository Context");
-        sb.AppendLine($"project: {project.Slug}");
-        sb.AppendLine($"created: {DateTimeOffset.UtcNow:yyyy-MM-dd}");
-        sb.AppendLine("tags: [repository]");
-        sb.AppendLine("---").AppendLine();
+        PrdDocumentGenerator.AppendFrontmatter(sb, "Repository Context", project, "[repository]");
         sb.AppendLine("# Repository Context").AppendLine();
         sb.AppendLine($"- **URL:** {(project.RepositoryUrl.Length == 0 ? "_none_" : project.RepositoryUrl)}");
         sb.AppendLine($"- **Branch:** {(project.RepositoryBranch.Length == 0 ? "_none_" : project.RepositoryBranch)}");

@@ -1,6 +1,8 @@
 using System.Text;
 using System.Text.RegularExpressions;
+using AiManagerPipeline.Core.Markdown;
 using AiManagerPipeline.Core.Models;
+using AiManagerPipeline.Core.Projects;
 
 namespace AiManagerPipeline.Core.Integrations;
 
@@ -13,11 +15,11 @@ public sealed class BugSpecGenerator
     // "1. ", "2) ", "- " or "* " at the start of a line marks a step.
     private static readonly Regex StepMarker = new(@"^(\d+[.)]|[-*])\s+", RegexOptions.Compiled);
 
-    /// <summary>The document's file name: the item id with every run of other characters than a-z and 0-9 turned into one dash.</summary>
+    /// <summary>The document's file name: the item id slugged as project folders are, "item" when nothing is left.</summary>
     public static string FileName(WorkItem item)
     {
         ArgumentNullException.ThrowIfNull(item);
-        var slug = Regex.Replace(item.Id.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
+        var slug = WorkspaceProjectRepository.Slugify(item.Id);
         return $"bug-spec-{(slug.Length == 0 ? "item" : slug)}.md";
     }
 
@@ -28,12 +30,7 @@ public sealed class BugSpecGenerator
 
         var lines = item.Description.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
         var sb = new StringBuilder();
-        sb.AppendLine("---");
-        sb.AppendLine($"title: Bug spec {item.Id}");
-        sb.AppendLine($"project: {project.Slug}");
-        sb.AppendLine($"created: {DateTimeOffset.UtcNow:yyyy-MM-dd}");
-        sb.AppendLine("tags: [bug-spec]");
-        sb.AppendLine("---").AppendLine();
+        PrdDocumentGenerator.AppendFrontmatter(sb, $"Bug spec {item.Id}", project, "[bug-spec]");
         sb.AppendLine($"# Bug spec — {item.Title}").AppendLine();
 
         sb.AppendLine("## Summary").AppendLine();

@@ -242,7 +242,7 @@ public sealed class PrdDocumentGenerator
         sb.AppendLine();
     }
 
-    private static void AppendFrontmatter(StringBuilder sb, string title, Project project, string tags)
+    internal static void AppendFrontmatter(StringBuilder sb, string title, Project project, string tags)
     {
         sb.AppendLine("---");
         sb.AppendLine($"title: {title}");
