@@ -12,13 +12,6 @@ namespace AiManagerPipeline.Tests;
 /// <summary>Each page's jobs through its view model as ShellViewModel creates it.</summary>
 public sealed class ShellPageTests
 {
-    internal const string Meeting = """
-        Product managers lose decisions made in meetings.
-
-        The app must import voice transcripts. Users should export the PRD as Markdown.
-
-        The search must answer within 2 seconds.
-        """;
 
     [Fact]
     public async Task Login_page_signs_in_through_the_device_flow_and_the_update_banner_shows()
@@ -66,7 +59,7 @@ public sealed class ShellPageTests
         var projects = host.Shell.Projects;
         projects.NewProjectName = "Meeting Notes";
         projects.CreateProjectCommand.Execute(null);
-        projects.TranscriptText = Meeting;
+        projects.TranscriptText = ProjectWorkflowTests.Meeting;
         projects.ImportTranscriptCommand.Execute(null);
         Assert.NotEmpty(projects.Questions);
 
@@ -93,7 +86,7 @@ public sealed class ShellPageTests
         projects.NewProjectName = "Grid";
         projects.CreateProjectCommand.Execute(null);
         host.Picker.Path = Path.Combine(host.Root, "meeting.txt");
-        File.WriteAllText(host.Picker.Path, Meeting);
+        File.WriteAllText(host.Picker.Path, ProjectWorkflowTests.Meeting);
         projects.ImportFileCommand.Execute(null);
         var asked = projects.Questions.Count;
         Assert.True(asked > 0, projects.StatusMessage);
@@ -129,7 +122,7 @@ public sealed class ShellPageTests
             projects.NewProjectName = name;
             projects.NewProjectTags = tags;
             projects.CreateProjectCommand.Execute(null);
-            projects.TranscriptText = Meeting;
+            projects.TranscriptText = ProjectWorkflowTests.Meeting;
             projects.ImportTranscriptCommand.Execute(null);
         }
 
