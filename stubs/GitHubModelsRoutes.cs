@@ -14,8 +14,7 @@ public static class GitHubModelsRoutes
         app.MapPost("/inference/chat/completions", async (HttpRequest request) =>
         {
             // Any non-empty bearer token is taken: tokens come from sign-in, which grants no scopes here.
-            var auth = request.Headers.Authorization.ToString();
-            if (!auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) || string.IsNullOrWhiteSpace(auth["Bearer ".Length..]))
+            if (StubHttp.BearerToken(request).Length == 0)
             {
                 return Error(StatusCodes.Status401Unauthorized, "unauthorized", "A bearer token is required.");
             }

@@ -36,7 +36,7 @@ public static class GitHubRoutes
 
         app.MapPost("/login/device/code", async (HttpContext context) =>
         {
-            var form = await ReadFormAsync(context);
+            var form = await StubHttp.ReadFormAsync(context.Request);
             var clientId = form?["client_id"].ToString() ?? string.Empty;
             if (string.IsNullOrWhiteSpace(clientId))
             {
@@ -65,7 +65,7 @@ public static class GitHubRoutes
 
         app.MapPost("/login/device", async (HttpContext context) =>
         {
-            var form = await ReadFormAsync(context);
+            var form = await StubHttp.ReadFormAsync(context.Request);
             var userCode = form?["user_code"].ToString().Trim() ?? string.Empty;
             var device = devices.Values.FirstOrDefault(d =>
                 string.Equals(d.UserCode, userCode, StringComparison.OrdinalIgnoreCase) && d.ExpiresAt > DateTimeOffset.UtcNow);
@@ -80,7 +80,7 @@ public static class GitHubRoutes
 
         app.MapPost("/login/oauth/access_token", async (HttpContext context) =>
         {
-            var form = await ReadFormAsync(context);
+            var form = await StubHttp.ReadFormAsync(context.Request);
             if (form is null || form["grant_type"] != DeviceGrantType)
             {
                 return Results.Json(new { error = "unsupported_grant_type" });
@@ -153,16 +153,10 @@ public static class GitHubRoutes
         });
     }
 
-    private static async Task<IFormCollection?> ReadFormAsync(HttpContext context) =>
-        context.Request.HasFormContentType ? await context.Request.ReadFormAsync() : null;
-
     // The login a bearer token was issued for: by the device flow or listed in the data.
     private static string? TokenLogin(HttpContext context, StubData data, ConcurrentDictionary<string, string> issued)
     {
-        var header = context.Request.Headers.Authorization.ToString();
-        var token = header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) || header.StartsWith("token ", StringComparison.OrdinalIgnoreCase)
-            ? header[(header.IndexOf(' ') + 1)..].Trim()
-            : string.Empty;
+        var token = StubHttp.BearerToken(context.Request);
         if (token.Length == 0)
         {
             return null;

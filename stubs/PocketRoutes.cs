@@ -29,7 +29,7 @@ public static class PocketRoutes
             var take = limit ?? 20;
             if (take is < 1 or > 100)
             {
-                return Json(new JsonObject { ["error"] = "limit must be between 1 and 100." }, 400);
+                return Results.Json(new JsonObject { ["error"] = "limit must be between 1 and 100." }, statusCode: 400);
             }
 
             // Newest first, like the app's list; ISO timestamps sort as text.
@@ -38,7 +38,7 @@ public static class PocketRoutes
                 .Take(take)
                 .Select(r => (JsonNode)Summary(r))
                 .ToArray();
-            return Json(new JsonObject { ["recordings"] = new JsonArray(page) });
+            return Results.Json(new JsonObject { ["recordings"] = new JsonArray(page) });
         });
 
         app.MapGet(ApiPrefix + "/recordings/{id}", (HttpRequest request, string id, string? include) =>
@@ -51,7 +51,7 @@ public static class PocketRoutes
             var recording = Find(data, id);
             if (recording is null)
             {
-                return Json(new JsonObject { ["error"] = $"Recording {id} not found." }, 404);
+                return Results.Json(new JsonObject { ["error"] = $"Recording {id} not found." }, statusCode: 404);
             }
 
             var result = Summary(recording);
@@ -61,7 +61,7 @@ public static class PocketRoutes
                 result["transcript"] = recording["transcript"]?.DeepClone() ?? new JsonArray();
             }
 
-            return Json(result);
+            return Results.Json(result);
         });
 
         app.MapPost("/pocket-stub/send-webhook", async (HttpRequest request, CancellationToken cancellationToken) =>
@@ -82,13 +82,13 @@ public static class PocketRoutes
                 || !Uri.TryCreate((string?)body?["url"], UriKind.Absolute, out var target)
                 || !target.IsLoopback)
             {
-                return Json(new JsonObject { ["error"] = "Send {\"recordingId\": ..., \"url\": a loopback http URL}." }, 400);
+                return Results.Json(new JsonObject { ["error"] = "Send {\"recordingId\": ..., \"url\": a loopback http URL}." }, statusCode: 400);
             }
 
             var recording = Find(data, recordingId);
             if (recording is null)
             {
-                return Json(new JsonObject { ["error"] = $"Recording {recordingId} not found." }, 404);
+                return Results.Json(new JsonObject { ["error"] = $"Recording {recordingId} not found." }, statusCode: 404);
             }
 
             var payload = new JsonObject
@@ -114,11 +114,11 @@ public static class PocketRoutes
             {
                 using var response = await WebhookClient.SendAsync(delivery, cancellationToken);
                 // The receiver's answer is passed back, so a caller sees whether it was accepted.
-                return Json(new JsonObject { ["status"] = (int)response.StatusCode });
+                return Results.Json(new JsonObject { ["status"] = (int)response.StatusCode });
             }
             catch (HttpRequestException ex)
             {
-                return Json(new JsonObject { ["error"] = "Delivery failed: " + ex.Message }, 502);
+                return Results.Json(new JsonObject { ["error"] = "Delivery failed: " + ex.Message }, statusCode: 502);
             }
         });
     }
@@ -139,19 +139,9 @@ public static class PocketRoutes
 
     private static bool IsAuthorized(HttpRequest request, StubData data)
     {
-        var header = request.Headers.Authorization.ToString();
-        const string scheme = "Bearer ";
-        if (!header.StartsWith(scheme, StringComparison.OrdinalIgnoreCase))
-        {
-            return false;
-        }
-
-        var key = header[scheme.Length..].Trim();
-        return data.Get("pocket")["apiKeys"]?.AsArray().Any(k => (string?)k == key) ?? false;
+        var key = StubHttp.BearerToken(request);
+        return key.Length > 0 && (data.Get("pocket")["apiKeys"]?.AsArray().Any(k => (string?)k == key) ?? false);
     }
 
-    private static IResult Unauthorized() => Json(new JsonObject { ["error"] = "Invalid or missing API key." }, 401);
-
-    private static IResult Json(JsonNode node, int status = 200) =>
-        Results.Text(node.ToJsonString(), "application/json", statusCode: status);
+    private static IResult Unauthorized() => Results.Json(new JsonObject { ["error"] = "Invalid or missing API key." }, statusCode: 401);
 }

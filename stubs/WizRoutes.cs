@@ -21,7 +21,7 @@ public static class WizRoutes
 
         app.MapPost("/wiz/oauth/token", async (HttpContext context) =>
         {
-            var form = context.Request.HasFormContentType ? await context.Request.ReadFormAsync() : null;
+            var form = await StubHttp.ReadFormAsync(context.Request);
             if (form is null || form["grant_type"] != "client_credentials" || form["audience"] != "wiz-api")
             {
                 return Results.Json(new { error = "invalid_request" }, statusCode: 400);
@@ -42,8 +42,7 @@ public static class WizRoutes
 
         app.MapPost("/wiz/graphql", async (HttpContext context) =>
         {
-            var header = context.Request.Headers.Authorization.ToString();
-            if (!header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) || !tokens.ContainsKey(header["Bearer ".Length..].Trim()))
+            if (!tokens.ContainsKey(StubHttp.BearerToken(context.Request)))
             {
                 return Results.Json(new { error = "unauthorized" }, statusCode: 401);
             }
