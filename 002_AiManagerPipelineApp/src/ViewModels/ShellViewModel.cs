@@ -113,7 +113,8 @@ public sealed class ShellViewModel : ObservableObject
             _selectedNavigation = Navigation[0];
         }
 
-        // SessionChanged is raised on whichever thread finished the login or sign-out.
+        // Login and sign-out both switch pages here; SessionChanged is raised on whichever thread
+        // finished them.
         _auth.SessionChanged += (_, _) => _dispatcher.Post(ApplySession);
         _isLoggedIn = _auth.RestoreSession();
         _login = CreateLogin(settings);
@@ -193,12 +194,8 @@ public sealed class ShellViewModel : ObservableObject
         private set => SetProperty(ref _statusMessage, value);
     }
 
-    private LoginViewModel CreateLogin(AppSettings settings)
-    {
-        var login = new LoginViewModel(_auth, settings.LlmProvider == LlmProviderKind.GitHubModels, _clipboard);
-        login.LoginSucceeded += (_, _) => ApplySession();
-        return login;
-    }
+    private LoginViewModel CreateLogin(AppSettings settings) =>
+        new(_auth, settings.LlmProvider == LlmProviderKind.GitHubModels, _clipboard);
 
     /// <summary>Switches between the login page and the main pages to match the session.</summary>
     private void ApplySession()
