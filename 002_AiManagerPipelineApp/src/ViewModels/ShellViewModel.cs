@@ -49,6 +49,7 @@ public sealed class ShellViewModel : ObservableObject
     private readonly ProjectWorkflowService _workflow;
     private readonly NavigationItem _interviewItem;
     private readonly NavigationItem _dashboardItem;
+    private readonly NavigationItem _helpItem;
     private LoginViewModel _login;
     private object _currentPage;
     private NavigationItem? _selectedNavigation;
@@ -87,6 +88,7 @@ public sealed class ShellViewModel : ObservableObject
 
         _interviewItem = new NavigationItem("Nav_Interview", Interview);
         _dashboardItem = new NavigationItem("Nav_Dashboard", Dashboard);
+        _helpItem = new NavigationItem("Nav_Help", Help);
         Navigation =
         [
             new NavigationItem("Nav_Projects", Projects),
@@ -96,7 +98,7 @@ public sealed class ShellViewModel : ObservableObject
             new NavigationItem("Nav_Integrations", Integrations),
             new NavigationItem("Nav_Profile", Profile),
             new NavigationItem("Nav_Settings", Settings),
-            new NavigationItem("Nav_Help", Help),
+            _helpItem,
         ];
 
         DownloadUpdateCommand = new RelayCommand(DownloadUpdate, () => IsUpdateAvailable);
@@ -106,7 +108,7 @@ public sealed class ShellViewModel : ObservableObject
         if (!settings.TutorialCompleted)
         {
             Help.StartTutorial();
-            _selectedNavigation = Navigation[^1];
+            _selectedNavigation = _helpItem;
         }
         else
         {
