@@ -13,7 +13,6 @@ using AiManagerPipeline.Core.Requirements;
 using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Core.Storage;
 using AiManagerPipeline.Core.Templates;
-using AiManagerPipeline.Core.Transcripts;
 
 namespace AiManagerPipeline.Core;
 
@@ -25,7 +24,6 @@ public sealed class ProjectWorkflowService
 {
     private readonly HttpMessageHandler? _httpHandler;
     private readonly ProjectTemplateCatalog _templates = new();
-    private readonly TranscriptParser _parser = new();
     private readonly RequirementExtractor _extractor = new();
     private readonly InterviewStateMachine _stateMachine = new();
     private readonly RuleBasedAgentOrchestrator _orchestrator = new();
@@ -89,8 +87,7 @@ public sealed class ProjectWorkflowService
     public Transcript? LoadTranscript(Project project)
     {
         ArgumentNullException.ThrowIfNull(project);
-        var combined = string.Join("\n\n", WorkspaceProjectRepository.ReadTranscripts(project).Select(t => t.Text));
-        return string.IsNullOrWhiteSpace(combined) ? null : _parser.Parse(combined);
+        return WorkspaceProjectRepository.CombinedTranscript(WorkspaceProjectRepository.ReadTranscripts(project));
     }
 
     public InterviewStep AdvanceInterview(

@@ -2,7 +2,6 @@ using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Projects;
 using AiManagerPipeline.Core.Requirements;
 using AiManagerPipeline.Core.Storage;
-using AiManagerPipeline.Core.Transcripts;
 
 namespace AiManagerPipeline.Core.KnowledgeBase;
 
@@ -63,13 +62,13 @@ public sealed class KnowledgeBaseService : IDisposable
             index.AddTranscript($"{project.Slug}/{id}", project.Slug, text, sourceType);
         }
 
-        var combined = string.Join("\n\n", transcripts.Select(t => t.Text));
-        if (string.IsNullOrWhiteSpace(combined))
+        var combined = WorkspaceProjectRepository.CombinedTranscript(transcripts);
+        if (combined is null)
         {
             return;
         }
 
-        foreach (var requirement in new RequirementExtractor().Extract(new TranscriptParser().Parse(combined)))
+        foreach (var requirement in new RequirementExtractor().Extract(combined))
         {
             index.AddRequirement(requirement, project.Slug);
         }

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Text;
 using System.Text.Json;
 using AiManagerPipeline.Core.Models;
+using AiManagerPipeline.Core.Transcripts;
 
 namespace AiManagerPipeline.Core.Projects;
 
@@ -159,6 +160,13 @@ public sealed class WorkspaceProjectRepository : IProjectRepository
                 return (id, dash < 0 ? "text" : id[(dash + 1)..], File.ReadAllText(f));
             })
             .ToList();
+    }
+
+    /// <summary>The saved transcripts' texts joined in import order and parsed; null when none holds text.</summary>
+    internal static Transcript? CombinedTranscript(IEnumerable<(string Id, string SourceType, string Text)> transcripts)
+    {
+        var combined = string.Join("\n\n", transcripts.Select(t => t.Text));
+        return string.IsNullOrWhiteSpace(combined) ? null : new TranscriptParser().Parse(combined);
     }
 
     /// <summary>
