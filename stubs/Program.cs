@@ -5,5 +5,5 @@ using AiManagerPipeline.Stubs;
 
 var url = args.FirstOrDefault(a => a.StartsWith("--urls=", StringComparison.Ordinal))?["--urls=".Length..]
     ?? "http://127.0.0.1:5080";
-var app = StubServer.Build(url, StubServer.DefaultDataDirectory);
+var app = StubServer.Build(url);
 app.Run();

@@ -7,9 +7,10 @@ namespace AiManagerPipeline.Stubs;
 /// <summary>Builds the stand-in web app; tests start it in-process on a free loopback port.</summary>
 public static class StubServer
 {
-    public static string DefaultDataDirectory => Path.Combine(AppContext.BaseDirectory, "data");
+    // data/ is copied beside the build output, for the program and for tests alike.
+    private static string DataDirectory => Path.Combine(AppContext.BaseDirectory, "data");
 
-    public static WebApplication Build(string url, string dataDirectory)
+    public static WebApplication Build(string url)
     {
         if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !uri.IsLoopback)
         {
@@ -20,7 +21,7 @@ public static class StubServer
         builder.WebHost.UseUrls(url);
         builder.Logging.ClearProviders();
         var app = builder.Build();
-        var data = new StubData(dataDirectory);
+        var data = new StubData(DataDirectory);
         app.MapGitHub(data);
         app.MapGitHubModels(data);
         app.MapPocket(data);
@@ -31,9 +32,9 @@ public static class StubServer
     }
 
     /// <summary>Starts the stand-in on a free port of 127.0.0.1 and returns it with its base URL.</summary>
-    public static async Task<(WebApplication App, string BaseUrl)> StartAsync(string? dataDirectory = null)
+    public static async Task<(WebApplication App, string BaseUrl)> StartAsync()
     {
-        var app = Build("http://127.0.0.1:0", dataDirectory ?? DefaultDataDirectory);
+        var app = Build("http://127.0.0.1:0");
         await app.StartAsync().ConfigureAwait(false);
         var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         return (app, address.TrimEnd('/'));
