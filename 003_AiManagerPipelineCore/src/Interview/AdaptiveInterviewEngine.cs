@@ -1,6 +1,4 @@
-using System.Text.RegularExpressions;
 using AiManagerPipeline.Core.Models;
-using AiManagerPipeline.Core.Settings;
 
 namespace AiManagerPipeline.Core.Interview;
 
@@ -14,9 +12,6 @@ public sealed class AdaptiveInterviewEngine
     /// <summary>A follow-up's id is its question's id plus this suffix, e.g. "roadmap-1-followup".</summary>
     private const string FollowUpSuffix = "-followup";
 
-    // Same word splitter as ConfidenceScorer, so "substantial" here agrees with its word count.
-    private static readonly Regex WordSplitter = new(@"[^\p{L}\p{Nd}]+", RegexOptions.Compiled);
-
     /// <summary>
     /// Questions of every enabled topic the transcript does not cover: focus topics in the
     /// template's order, then the rest in enum order.
@@ -26,12 +21,11 @@ public sealed class AdaptiveInterviewEngine
         ArgumentNullException.ThrowIfNull(transcript);
         ArgumentNullException.ThrowIfNull(options);
 
-        var enabled = EnabledTopics(options);
         // Distinct keeps a focus topic's first place and drops its later repeat from the enum walk.
         return options.FocusTopics
             .Concat(Enum.GetValues<TopicBlock>())
             .Distinct()
-            .Where(t => enabled.Contains(t) && !transcript.DetectedTopics.Contains(t))
+            .Where(t => options.EnabledTopics.Contains(t) && !transcript.DetectedTopics.Contains(t))
             .SelectMany(InterviewQuestionBank.QuestionsFor)
             .ToList();
     }
@@ -53,9 +47,8 @@ public sealed class AdaptiveInterviewEngine
         ArgumentNullException.ThrowIfNull(answers);
         ArgumentNullException.ThrowIfNull(options);
 
-        var enabled = EnabledTopics(options);
         var coverage = new List<TopicCoverage>();
-        foreach (var topic in Enum.GetValues<TopicBlock>().Where(enabled.Contains))
+        foreach (var topic in Enum.GetValues<TopicBlock>().Where(options.EnabledTopics.Contains))
         {
             if (transcript.DetectedTopics.Contains(topic))
             {
@@ -119,10 +112,6 @@ public sealed class AdaptiveInterviewEngine
         return followUps;
     }
 
-    /// <summary>No enabled topic means every topic, as AutonomousProductManager reads it.</summary>
-    private static IReadOnlySet<TopicBlock> EnabledTopics(InterviewOptions options) =>
-        options.EnabledTopics.Count > 0 ? options.EnabledTopics : AppSettings.AllTopics();
-
     private static bool IsFollowUp(InterviewQuestion question) =>
         question.Id.EndsWith(FollowUpSuffix, StringComparison.Ordinal);
 
@@ -131,5 +120,5 @@ public sealed class AdaptiveInterviewEngine
         string questionId,
         InterviewOptions options) =>
         answers.TryGetValue(questionId, out var answer)
-        && WordSplitter.Split(answer.Text).Count(w => w.Length > 0) >= Math.Max(1, options.MinAnswerWords);
+        && ConfidenceScorer.Words(answer.Text).Count >= options.MinAnswerWords;
 }

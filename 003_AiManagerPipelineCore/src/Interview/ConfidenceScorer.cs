@@ -104,7 +104,7 @@ public sealed class ConfidenceScorer
     /// Null or whitespace yields an empty list; separators at the ends are dropped by the length
     /// filter.
     /// </summary>
-    private static List<string> Words(string? text) =>
+    internal static List<string> Words(string? text) =>
         string.IsNullOrWhiteSpace(text)
             ? new List<string>()
             : WordSplitter.Split(text.Trim()).Where(w => w.Length > 0).ToList();
