@@ -1,6 +1,6 @@
-using System.Text.RegularExpressions;
 using AiManagerPipeline.Core.Interview;
 using AiManagerPipeline.Core.Models;
+using AiManagerPipeline.Core.Requirements;
 using AiManagerPipeline.Core.Transcripts;
 
 namespace AiManagerPipeline.Core.Autonomy;
@@ -16,8 +16,6 @@ public sealed class AutoAnswerDrafter
     // one answer.
     private const int MaxEvidenceSentences = 3;
 
-    private static readonly Regex SentenceEnd = new(@"(?<=[.!?])\s+", RegexOptions.Compiled);
-
     public AutoAnswerDraft Draft(
         Transcript transcript,
         IReadOnlyList<InterviewQuestion> openQuestions,
@@ -28,7 +26,7 @@ public sealed class AutoAnswerDrafter
         ArgumentNullException.ThrowIfNull(answers);
 
         var sentences = transcript.Paragraphs
-            .SelectMany(p => SentenceEnd.Split(p))
+            .SelectMany(p => RequirementExtractor.SentenceEnd.Split(p))
             .Where(s => s.Length > 0)
             .ToList();
         var drafted = new Dictionary<string, InterviewAnswer>();

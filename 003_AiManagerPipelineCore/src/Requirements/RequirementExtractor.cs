@@ -18,7 +18,7 @@ public sealed class RequirementExtractor
         RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     // A sentence ends at . ! or ? followed by whitespace, so "2.5 seconds" stays one sentence.
-    private static readonly Regex SentenceEnd = new(@"(?<=[.!?])\s+", RegexOptions.Compiled);
+    internal static readonly Regex SentenceEnd = new(@"(?<=[.!?])\s+", RegexOptions.Compiled);
 
     /// <summary>
     /// Functional and non-functional requirements are numbered separately in transcript order
@@ -30,8 +30,7 @@ public sealed class RequirementExtractor
         ArgumentNullException.ThrowIfNull(transcript);
 
         var qualityCues = TopicKeywords.Map[TopicBlock.NonFunctionalRequirements];
-        // A transcript built by hand may have no paragraph split; its cleaned text is then one paragraph.
-        var paragraphs = transcript.Paragraphs.Count > 0 ? transcript.Paragraphs : new[] { transcript.CleanedText };
+        var paragraphs = transcript.Paragraphs;
         var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         var requirements = new List<Requirement>();
         var functional = 0;
