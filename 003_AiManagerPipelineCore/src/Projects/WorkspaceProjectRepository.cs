@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
+using AiManagerPipeline.Core.Files;
 using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Transcripts;
 
@@ -99,11 +100,7 @@ public sealed class WorkspaceProjectRepository : IProjectRepository
 
         project.RootPath = Path.Combine(_projectsRoot, project.Slug);
         Directory.CreateDirectory(project.DocsPath);
-        // Written to a temporary file first, so a failed write never leaves half a metadata file.
-        var path = Path.Combine(project.RootPath, MetadataFileName);
-        var temp = path + ".tmp";
-        File.WriteAllText(temp, JsonSerializer.Serialize(project, JsonOptions));
-        File.Move(temp, path, overwrite: true);
+        SafeFileOperations.WriteAllTextAtomic(Path.Combine(project.RootPath, MetadataFileName), JsonSerializer.Serialize(project, JsonOptions));
     }
 
     public string WriteArtifact(Project project, ArtifactKind kind, string content)

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using AiManagerPipeline.Core.Files;
 using AiManagerPipeline.Core.Platform;
 
 namespace AiManagerPipeline.Core.Settings;
@@ -60,9 +61,6 @@ public sealed class JsonSettingsStore : ISettingsStore
     {
         ArgumentNullException.ThrowIfNull(settings);
         Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
-        // Written to a temporary file first, so a failed write never leaves half a settings file.
-        var temp = FilePath + ".tmp";
-        File.WriteAllText(temp, JsonSerializer.Serialize(settings, JsonOptions));
-        File.Move(temp, FilePath, overwrite: true);
+        SafeFileOperations.WriteAllTextAtomic(FilePath, JsonSerializer.Serialize(settings, JsonOptions));
     }
 }
