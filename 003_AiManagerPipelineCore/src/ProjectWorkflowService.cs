@@ -22,7 +22,6 @@ namespace AiManagerPipeline.Core;
 /// </summary>
 public sealed class ProjectWorkflowService
 {
-    private readonly HttpMessageHandler? _httpHandler;
     private readonly ProjectTemplateCatalog _templates = new();
     private readonly RequirementExtractor _extractor = new();
     private readonly InterviewStateMachine _stateMachine = new();
@@ -30,10 +29,9 @@ public sealed class ProjectWorkflowService
     private readonly MarkdownGenerator _markdown = new();
     private readonly PrdDocumentGenerator _documents = new();
 
-    public ProjectWorkflowService(AppSettings settings, HttpMessageHandler? httpHandler = null)
+    public ProjectWorkflowService(AppSettings settings)
     {
         Settings = settings ?? throw new ArgumentNullException(nameof(settings));
-        _httpHandler = httpHandler;
     }
 
     public AppSettings Settings { get; set; }
@@ -44,7 +42,7 @@ public sealed class ProjectWorkflowService
 
     public string IndexPath => AppPaths.IndexFile(Settings.WorkspacePath);
 
-    public IntegrationCatalog Integrations => new(Settings, _httpHandler);
+    public IntegrationCatalog Integrations => new(Settings);
 
     public IReadOnlyList<Project> ListProjects() => Repository.GetAll();
 
@@ -236,12 +234,12 @@ public sealed class ProjectWorkflowService
         var transcript = ImportTranscript(project, WorkItemText(item), item.SourceId);
         if (mode == WorkItemImportMode.BugSpec)
         {
-            var path = Repository.WriteDocument(project, BugSpecGenerator.FileName(item), new BugSpecGenerator().Render(project, item));
-            return new WorkItemImportResult { Mode = mode, DocumentPath = path };
+            Repository.WriteDocument(project, BugSpecGenerator.FileName(item), new BugSpecGenerator().Render(project, item));
+            return new WorkItemImportResult { Mode = mode };
         }
 
         GeneratePrd(project, transcript, Array.Empty<InterviewQuestion>(), new Dictionary<string, InterviewAnswer>());
-        return new WorkItemImportResult { Mode = mode, DocumentPath = project.ArtifactPath(ArtifactKind.Prd) };
+        return new WorkItemImportResult { Mode = mode };
     }
 
     /// <summary>The ticket as readable source text: its title, facts and link, then its description.</summary>
@@ -328,7 +326,4 @@ public sealed class AutonomousPrdResult
 public sealed class WorkItemImportResult
 {
     public required WorkItemImportMode Mode { get; init; }
-
-    /// <summary>The PRD or bug spec written.</summary>
-    public required string DocumentPath { get; init; }
 }

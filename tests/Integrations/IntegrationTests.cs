@@ -1,5 +1,6 @@
 using AiManagerPipeline.Core;
 using AiManagerPipeline.Core.Integrations;
+using AiManagerPipeline.Core.Models;
 using AiManagerPipeline.Core.Settings;
 using AiManagerPipeline.Stubs;
 using AiManagerPipeline.Tests.TestSupport;
@@ -38,8 +39,9 @@ public sealed class IntegrationTests : IAsyncLifetime
         var result = workflow.ImportWorkItem(project, item, item.DefaultMode);
 
         Assert.Equal(WorkItemImportMode.Prd, result.Mode);
-        Assert.Equal("prd.md", Path.GetFileName(result.DocumentPath));
-        Assert.True(File.Exists(result.DocumentPath));
+        var prd = project.ArtifactPath(ArtifactKind.Prd);
+        Assert.Equal("prd.md", Path.GetFileName(prd));
+        Assert.True(File.Exists(prd));
         Assert.Contains("Voice notes export to shared team folder", workflow.LoadTranscript(project)!.RawText);
     }
 
@@ -47,9 +49,9 @@ public sealed class IntegrationTests : IAsyncLifetime
     public async Task GitHub_bug_is_found_by_search_and_imported_as_a_bug_spec()
     {
         using var handler = new StubRedirectHandler(_baseUrl);
-        var workflow = new ProjectWorkflowService(Settings(), handler);
+        var workflow = new ProjectWorkflowService(Settings());
         var project = workflow.CreateProject("Transcripts", "blank");
-        var source = workflow.Integrations.Create("github-issues")!;
+        var source = new IntegrationCatalog(Settings(), handler).Create("github-issues")!;
 
         var item = Assert.Single(await source.SearchAsync(new WorkItemQuery { Text = "last paragraph" }));
         Assert.Equal(("acme/voice-app#7", WorkItemType.Bug, WorkItemImportMode.BugSpec), (item.Id, item.Type, item.DefaultMode));
@@ -58,8 +60,7 @@ public sealed class IntegrationTests : IAsyncLifetime
         var result = workflow.ImportWorkItem(project, item, item.DefaultMode);
 
         Assert.Equal(WorkItemImportMode.BugSpec, result.Mode);
-        Assert.Equal("bug-spec-acme-voice-app-7.md", Path.GetFileName(result.DocumentPath));
-        var spec = File.ReadAllText(result.DocumentPath);
+        var spec = File.ReadAllText(Path.Combine(project.DocsPath, "bug-spec-acme-voice-app-7.md"));
         Assert.Contains("1. Paste a transcript without a trailing newline", spec);
         Assert.Contains("- Expected: the whole text is saved", spec);
         Assert.Contains("- Actual: the last paragraph is missing", spec);
@@ -78,9 +79,9 @@ public sealed class IntegrationTests : IAsyncLifetime
         Assert.Equal(("Storage bucket allows public read access on voice-recordings-prod", WorkItemImportMode.BugSpec), (item.Title, item.DefaultMode));
         Assert.Equal(["HIGH", "GCP"], item.Labels);
 
-        var result = workflow.ImportWorkItem(project, item, item.DefaultMode);
+        workflow.ImportWorkItem(project, item, item.DefaultMode);
 
-        var spec = File.ReadAllText(result.DocumentPath);
+        var spec = File.ReadAllText(Path.Combine(project.DocsPath, BugSpecGenerator.FileName(item)));
         Assert.Contains("- Severity: HIGH", spec);
         Assert.Contains("- Affected resource: voice-recordings-prod (BUCKET, storage#bucket, GCP, europe-west3, voice-prod)", spec);
         Assert.Contains("- Expected: Remove the allUsers and allAuthenticatedUsers bindings", spec);
