@@ -3,6 +3,7 @@ using AiManagerPipeline.Core.Agents;
 using AiManagerPipeline.Core.Autonomy;
 using AiManagerPipeline.Core.Git;
 using AiManagerPipeline.Core.Integrations;
+using AiManagerPipeline.Core.Integrations.Pocket;
 using AiManagerPipeline.Core.Interview;
 using AiManagerPipeline.Core.KnowledgeBase;
 using AiManagerPipeline.Core.Markdown;
@@ -210,7 +211,7 @@ public sealed class ProjectWorkflowService
     }
 
     /// <summary>Imports a Pocket recording's transcript: its title as a heading, then one "Speaker: text" paragraph per segment.</summary>
-    public Transcript ImportPocketRecording(Project project, Integrations.Pocket.PocketRecordingDetails details)
+    public Transcript ImportPocketRecording(Project project, PocketRecordingDetails details)
     {
         ArgumentNullException.ThrowIfNull(details);
         var text = new StringBuilder().Append("## ").AppendLine(details.Recording.Title);

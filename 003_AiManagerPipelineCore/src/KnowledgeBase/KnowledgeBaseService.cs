@@ -58,7 +58,7 @@ public sealed class KnowledgeBaseService : IDisposable
         var transcripts = WorkspaceProjectRepository.ReadTranscripts(project);
         foreach (var (id, sourceType, text) in transcripts)
         {
-            // Transcript ids are unique across the workspace, so the file name is prefixed by the slug.
+            // Transcript ids must be unique across the workspace, hence the slug before the file name.
             index.AddTranscript($"{project.Slug}/{id}", project.Slug, text, sourceType);
         }
 

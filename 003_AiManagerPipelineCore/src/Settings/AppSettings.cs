@@ -9,10 +9,10 @@ namespace AiManagerPipeline.Core.Settings;
 /// </summary>
 public sealed class AppSettings
 {
-    public const string DefaultGitHubModelsEndpoint = "https://models.github.ai/inference/chat/completions";
     public const string DefaultLlmModel = "openai/gpt-4o-mini";
-    public const string DefaultPocketBaseUrl = "https://public.heypocketai.com/api/v1";
-    public const int DefaultPocketWebhookPort = 8787;
+    private const string DefaultGitHubModelsEndpoint = "https://models.github.ai/inference/chat/completions";
+    private const string DefaultPocketBaseUrl = "https://public.heypocketai.com/api/v1";
+    private const int DefaultPocketWebhookPort = 8787;
 
     // ---- workspace & interview ----
     public string WorkspacePath { get; set; } = AppPaths.DefaultWorkspace;
