@@ -130,6 +130,28 @@ public sealed class ProjectWorkflowTests
         Assert.Equal(path, ws.Workflow.Repository.GetBySlug(project.Slug)!.RepositoryPath);
     }
 
+    // Git and gh run through ProcessRunner; a child that writes much to stderr before it closes
+    // stdout must not stall it.
+    [Fact]
+    public async Task A_process_that_fills_stderr_first_is_read_to_the_end()
+    {
+        var run = Task.Run(() => new ProcessRunner().Run("sh", "-c \"head -c 200000 /dev/zero >&2; echo done\""));
+
+        var result = await run.WaitAsync(TimeSpan.FromSeconds(20));
+
+        Assert.Equal(("done", 200000), (result.StandardOutput, result.StandardError.Length));
+    }
+
+    [Fact]
+    public async Task Cancelling_a_process_that_does_not_exit_ends_it()
+    {
+        using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(200));
+
+        var run = Task.Run(() => new ProcessRunner().Run("sleep", "60", cancel.Token));
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => run.WaitAsync(TimeSpan.FromSeconds(20)));
+    }
+
     [Theory]
     [InlineData("Проект Альфа!", "проект-альфа")]
     [InlineData("***", "project")]

@@ -72,7 +72,7 @@ public sealed class GitHubAccountClient : IDisposable
         {
             return new GitHubAccountResult(false, string.Empty, "Network error: " + ex.Message, 0);
         }
-        catch (TaskCanceledException)
+        catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
         {
             return new GitHubAccountResult(false, string.Empty, "Request timed out.", 0);
         }

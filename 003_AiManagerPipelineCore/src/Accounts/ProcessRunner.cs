@@ -26,13 +26,16 @@ public sealed class ProcessRunner : IProcessRunner
                 return new ProcessRunResult(false, -1, string.Empty, "Process could not be started.");
             }
 
-            // Stdout is read to the end before stderr; a child that fills the stderr pipe first
-            // can stall both sides.
+            // Cancelling ends the child, which closes its pipes, so the reads and the wait below
+            // return and the cancellation is thrown.
+            using var cancellation = cancellationToken.Register(() => process.Kill(entireProcessTree: true));
+            // Stderr is read in the background while stdout is read, so a child that fills the
+            // stderr pipe first cannot stall both sides.
+            var stderrRead = process.StandardError.ReadToEndAsync();
             var stdout = process.StandardOutput.ReadToEnd();
-            var stderr = process.StandardError.ReadToEnd();
-            // The wait has no timeout and the cancellation token is never used, so a process that
-            // doesn't exit blocks this call.
+            var stderr = stderrRead.GetAwaiter().GetResult();
             process.WaitForExit();
+            cancellationToken.ThrowIfCancellationRequested();
 
             // Started is true whatever the exit code; callers must check ExitCode themselves.
             return new ProcessRunResult(true, process.ExitCode, stdout.Trim(), stderr.Trim());

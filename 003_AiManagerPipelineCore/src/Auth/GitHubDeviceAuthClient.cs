@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace AiManagerPipeline.Core.Auth;
@@ -95,8 +96,8 @@ public sealed class GitHubDeviceAuthClient : IDisposable
     }
 
     /// <summary>
-    /// Makes one token request and never throws for a network failure or timeout. Both come back as
-    /// an Error result, and only a cancellation by the caller escapes.
+    /// Makes one token request and never throws for a network failure, a timeout or a body that is
+    /// not JSON. Each comes back as an Error result, and only a cancellation by the caller escapes.
     /// </summary>
     public async Task<DeviceTokenResult> ExchangeOnceAsync(string deviceCode, CancellationToken cancellationToken = default)
     {
@@ -137,6 +138,10 @@ public sealed class GitHubDeviceAuthClient : IDisposable
         catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
         {
             return new DeviceTokenResult(DeviceTokenStatus.Error, string.Empty, string.Empty, "Token request timed out.");
+        }
+        catch (JsonException)
+        {
+            return new DeviceTokenResult(DeviceTokenStatus.Error, string.Empty, string.Empty, "Malformed token response.");
         }
     }
 

@@ -251,5 +251,5 @@ public sealed class MarkdownGenerator
     /// Pipes would split the table cell and newlines would end the row, so both are neutralised; ID
     /// and source are written unescaped.
     /// </summary>
-    private static string EscapeCell(string text) => text.Replace("|", "\\|").Replace("\n", " ").Trim();
+    private static string EscapeCell(string text) => text.Replace("|", "\\|").ReplaceLineEndings(" ").Trim();
 }

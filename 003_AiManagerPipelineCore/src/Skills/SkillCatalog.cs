@@ -134,7 +134,7 @@ public sealed class SkillCatalog
         {
             lines = File.ReadAllLines(file);
         }
-        catch (IOException)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             return null;
         }
