@@ -236,10 +236,12 @@ public sealed class ProjectWorkflowService
         if (mode == WorkItemImportMode.BugSpec)
         {
             Repository.WriteDocument(project, BugSpecGenerator.FileName(item), new BugSpecGenerator().Render(project, item));
-            return new WorkItemImportResult { Mode = mode };
+        }
+        else
+        {
+            GeneratePrd(project, transcript, Array.Empty<InterviewQuestion>(), new Dictionary<string, InterviewAnswer>());
         }
 
-        GeneratePrd(project, transcript, Array.Empty<InterviewQuestion>(), new Dictionary<string, InterviewAnswer>());
         return new WorkItemImportResult { Mode = mode };
     }
 
