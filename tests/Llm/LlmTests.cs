@@ -81,6 +81,12 @@ public sealed class LlmTests
             page.LlmProvider = LlmProviderKind.GitHubModels;
 
             Assert.StartsWith("LLM (budgeted(github-models)) responded: [openai/gpt-4o-mini]", await RunTestLlmAsync(page));
+
+            // User, host and machine id are no secret: a copy of the session file alone does not load.
+            var copy = Path.Combine(appData, "copy", "session.bin");
+            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
+            File.Copy(sessionFile, copy);
+            Assert.Null(new EncryptedFileTokenStore(copy).Load());
         }
         finally
         {

@@ -9,13 +9,15 @@ namespace AiManagerPipeline.Core.Auth;
 /// Cross-platform <see cref="ISecureTokenStore"/> for Linux/macOS (and any non-Windows host).
 ///
 /// Linux has no DPAPI, so this store uses no third-party dependencies:
-///   1. It derives a stable per-user, per-machine secret from the login user, the machine name
-///      and the OS machine id (<c>/etc/machine-id</c> → <c>/var/lib/dbus/machine-id</c>), without
-///      persisting it.
+///   1. On the first save it writes a random secret to <c>&lt;session file&gt;.key</c>; user name,
+///      machine name and machine id are readable by others, so they cannot be the secret. A
+///      session file saved before the key file existed still loads with the secret derived from
+///      the login user, the machine name and the OS machine id (<c>/etc/machine-id</c> →
+///      <c>/var/lib/dbus/machine-id</c>).
 ///   2. It encrypts the session blob with AES-256-GCM (.NET BCL <c>AesGcm</c>) using a key
 ///      PBKDF2-derived from that secret with a per-file random salt; a blob that is not in this
 ///      format loads as "no session".
-///   3. It chmods the file to 0600 (owner read/write), mirroring how DPAPI scopes the file to
+///   3. It chmods both files to 0600 (owner read/write), mirroring how DPAPI scopes the file to
 ///      the current Windows user.
 /// </summary>
 public sealed class EncryptedFileTokenStore : ISecureTokenStore
@@ -41,6 +43,7 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
     };
 
     private readonly string _filePath;
+    private readonly string _keyPath;
     private readonly byte[] _secret;
 
     public EncryptedFileTokenStore(string filePath)
@@ -51,8 +54,9 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
         }
 
         _filePath = Path.GetFullPath(filePath);
-        // Computed once; a later rename of the user or machine, or a changed machine id, makes
-        // existing files fail to decrypt and load as no session.
+        _keyPath = _filePath + ".key";
+        // Reads session files saved before the key file existed. Computed once; a later rename of
+        // the user or machine, or a changed machine id, makes such files load as no session.
         _secret = DeriveMachineUserSecret();
     }
 
@@ -68,7 +72,7 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
         try
         {
             byte[] blob = File.ReadAllBytes(_filePath);
-            string? json = Decrypt(blob, _secret);
+            string? json = Decrypt(blob, File.Exists(_keyPath) ? File.ReadAllBytes(_keyPath) : _secret);
             // A blob with a wrong header or too short returns null directly; a bad tag throws
             // CryptographicException and is caught below.
             return json is null ? null : JsonSerializer.Deserialize<GitHubSession>(json, JsonOptions);
@@ -90,8 +94,14 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
             Directory.CreateDirectory(dir);
         }
 
+        if (!File.Exists(_keyPath))
+        {
+            File.WriteAllBytes(_keyPath, RandomNumberGenerator.GetBytes(KeySize));
+            RestrictToOwner(_keyPath);
+        }
+
         string json = JsonSerializer.Serialize(session, JsonOptions);
-        byte[] blob = Encrypt(Encoding.UTF8.GetBytes(json), _secret);
+        byte[] blob = Encrypt(Encoding.UTF8.GetBytes(json), File.ReadAllBytes(_keyPath));
         File.WriteAllBytes(_filePath, blob);
         // Mode is set after the write, so the file briefly carries the default permissions.
         RestrictToOwner(_filePath);
