@@ -1,7 +1,3 @@
-using System.Data.Common;
-using System.Text.Json;
-using Microsoft.Data.Sqlite;
-
 namespace AiManagerPipeline.Core.Settings;
 
 /// <summary>
@@ -11,11 +7,4 @@ public enum LlmProviderKind
 {
     Offline,
     GitHubModels,
-}
-
-public enum ModelSelectionMode
-{
-    Auto,
-    Preferred,
-    Manual,
 }

@@ -1,0 +1,8 @@
+namespace AiManagerPipeline.Core.Settings;
+
+public enum ModelSelectionMode
+{
+    Auto,
+    Preferred,
+    Manual,
+}
