@@ -11,8 +11,3 @@ public enum TelemetryLevel
     Warn,
     Error,
 }
-
-public interface IWorkflowTelemetry
-{
-    void Track(TelemetryLevel level, string name, string message = "");
-}

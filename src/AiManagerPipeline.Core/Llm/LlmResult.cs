@@ -1,7 +1,5 @@
 namespace AiManagerPipeline.Core.Llm;
 
-public sealed record LlmMessage(string Role, string Content);
-
 public sealed record LlmResult(
     string Content,
     string Provider,

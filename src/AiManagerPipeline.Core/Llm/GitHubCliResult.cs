@@ -1,7 +1,5 @@
 namespace AiManagerPipeline.Core.Llm;
 
-public sealed record ProcessRunResult(bool Started, int ExitCode, string StandardOutput, string StandardError);
-
 /// <summary>
 /// Token and Login may be null, unlike GitHubAccountResult's non-nullable Login.
 /// </summary>

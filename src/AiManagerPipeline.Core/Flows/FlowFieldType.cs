@@ -1,0 +1,12 @@
+namespace AiManagerPipeline.Core.Flows;
+
+public enum FlowFieldType
+{
+    Text,
+    LongText,
+    Number,
+    Date,
+    Bool,
+    Choice,
+    List,
+}

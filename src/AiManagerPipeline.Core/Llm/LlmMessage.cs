@@ -1,0 +1,3 @@
+namespace AiManagerPipeline.Core.Llm;
+
+public sealed record LlmMessage(string Role, string Content);
