@@ -1,5 +1,4 @@
 // Part of the stand-in program for the app's external services (see Program.cs).
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace AiManagerPipeline.Stubs;

@@ -4,7 +4,6 @@ using AiManagerPipeline.App.Platform;
 using AiManagerPipeline.Core;
 using AiManagerPipeline.Core.Integrations.Pocket;
 using AiManagerPipeline.Core.Models;
-using AiManagerPipeline.Core.Settings;
 
 namespace AiManagerPipeline.App.ViewModels;
 

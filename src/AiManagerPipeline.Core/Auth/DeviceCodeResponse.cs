@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace AiManagerPipeline.Core.Auth;
 
 /// <summary>Response from the GitHub Device Flow init endpoint.</summary>

@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace AiManagerPipeline.Core.Auth;
 
 /// <summary>Result of polling for the device flow access token.</summary>

@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 namespace AiManagerPipeline.Core.Auth;
 
 public interface ISecureTokenStore

@@ -1,9 +1,3 @@
-using AiManagerPipeline.Core.Agents;
-using AiManagerPipeline.Core.Interview;
-using AiManagerPipeline.Core.Models;
-using AiManagerPipeline.Core.Projects;
-using AiManagerPipeline.Core.Requirements;
-
 namespace AiManagerPipeline.Core.Autonomy;
 
 /// <summary>

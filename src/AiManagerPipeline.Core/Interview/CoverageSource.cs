@@ -1,5 +1,3 @@
-using AiManagerPipeline.Core.Models;
-
 namespace AiManagerPipeline.Core.Interview;
 
 /// <summary>

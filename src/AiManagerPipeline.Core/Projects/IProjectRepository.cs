@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text.Json;
 using AiManagerPipeline.Core.Models;
 
 namespace AiManagerPipeline.Core.Projects;

@@ -1,7 +1,3 @@
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using AiManagerPipeline.Core.Auth;
-
 namespace AiManagerPipeline.Core.Settings;
 
 public enum AppTheme
