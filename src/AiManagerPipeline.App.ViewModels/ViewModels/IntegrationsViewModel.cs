@@ -67,7 +67,7 @@ public sealed class WorkItemResultViewModel : ObservableObject
 }
 
 /// <summary>
-/// View model for the Work items page: pick a registered connector, fetch or search a work
+/// View model for the Integrations page: pick a registered connector, fetch or search a work
 /// item, then import it into a project as a PRD (feature) or bug spec (bug).
 /// </summary>
 public sealed class IntegrationsViewModel : ObservableObject

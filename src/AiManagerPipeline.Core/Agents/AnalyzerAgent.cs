@@ -3,7 +3,7 @@ using AiManagerPipeline.Core.Models;
 
 namespace AiManagerPipeline.Core.Agents;
 
-// Summarizes what was actually extracted — topics and requirements — per the agent-roles spec.
+// Summarizes what was actually extracted — topics and requirements.
 public sealed class AnalyzerAgent : IAgent
 {
     public AgentRole Role => AgentRole.Analyzer;

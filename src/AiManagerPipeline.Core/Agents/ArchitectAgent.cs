@@ -3,7 +3,7 @@ using AiManagerPipeline.Core.Models;
 
 namespace AiManagerPipeline.Core.Agents;
 
-// Drafts architecture.md — diagram-first, per the agent-roles spec — from requirements and
+// Drafts architecture.md — diagram-first — from requirements and
 // tech/data answers. Thin over PrdDocumentGenerator so the document shape stays in one place.
 public sealed class ArchitectAgent : IAgent
 {

@@ -5,7 +5,7 @@ using AiManagerPipeline.Core.Models;
 namespace AiManagerPipeline.Core.Agents;
 
 // Challenges consistency — inconsistent answers, uncovered topics — without ever writing project
-// content, per the agent-roles spec. Findings are reported back, not acted on.
+// content. Findings are reported back, not acted on.
 public sealed class CriticAgent : IAgent
 {
     private readonly ConfidenceScorer _confidenceScorer;

@@ -28,7 +28,7 @@ public interface IAgent
 
 // Runs agents by role, never by direct agent-to-agent messaging. This is the seam where a future
 // online, concurrent orchestrator can replace RuleBasedAgentOrchestrator without changing any
-// caller — see the scaling roadmap item.
+// caller.
 public interface IAgentOrchestrator
 {
     IReadOnlyList<AgentResult> Run(AgentContext context, params AgentRole[] roles);

@@ -3,9 +3,9 @@ using AiManagerPipeline.Core.Interview;
 
 namespace AiManagerPipeline.Core.Agents;
 
-// Reports on open interview work, using AdaptiveRuleEngine's priority order — blockers first,
-// per the agent-roles spec. An agent's job here is to optimize the next question, not to re-run
-// the interview state machine; the workbench stays the source of truth for what gets asked.
+// Reports on open interview work, using AdaptiveRuleEngine's priority order — blockers first.
+// An agent's job here is to optimize the next question, not to re-run the interview state
+// machine; the workbench stays the source of truth for what gets asked.
 public sealed class InterviewAgent : IAgent
 {
     private readonly AdaptiveRuleEngine _ruleEngine;

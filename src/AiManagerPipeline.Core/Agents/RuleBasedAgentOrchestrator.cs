@@ -4,7 +4,7 @@ namespace AiManagerPipeline.Core.Agents;
 
 // The offline, deterministic orchestrator. It runs agents strictly by role — never more, never
 // concurrently. An online, concurrent orchestrator can implement the same IAgentOrchestrator
-// contract later without any caller changing; see the scaling roadmap item.
+// contract later without any caller changing.
 public sealed class RuleBasedAgentOrchestrator : IAgentOrchestrator
 {
     /// <summary>

@@ -1,8 +1,7 @@
 namespace AiManagerPipeline.Core.Telemetry;
 
-// The canonical event names from production-hardening.md's telemetry spec. Kept as constants
-// rather than an enum so arbitrary new events can still be tracked without a core-library change
-// — only these five are "standard", per that spec.
+// The standard event names. Kept as constants rather than an enum so arbitrary new events can
+// still be tracked without a core-library change.
 public static class TelemetryEvents
 {
     /// <summary>
