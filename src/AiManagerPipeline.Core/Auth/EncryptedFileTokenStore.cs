@@ -44,7 +44,7 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
 
     private readonly string _filePath;
     private readonly string _keyPath;
-    private readonly byte[] _secret;
+    private readonly byte[] _machineUserSecret;
 
     public EncryptedFileTokenStore(string filePath)
     {
@@ -57,7 +57,7 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
         _keyPath = _filePath + ".key";
         // Reads session files saved before the key file existed. Computed once; a later rename of
         // the user or machine, or a changed machine id, makes such files load as no session.
-        _secret = DeriveMachineUserSecret();
+        _machineUserSecret = DeriveMachineUserSecret();
     }
 
     public string FilePath => _filePath;
@@ -72,7 +72,7 @@ public sealed class EncryptedFileTokenStore : ISecureTokenStore
         try
         {
             byte[] blob = File.ReadAllBytes(_filePath);
-            string? json = Decrypt(blob, File.Exists(_keyPath) ? File.ReadAllBytes(_keyPath) : _secret);
+            string? json = Decrypt(blob, File.Exists(_keyPath) ? File.ReadAllBytes(_keyPath) : _machineUserSecret);
             // A blob with a wrong header or too short returns null directly; a bad tag throws
             // CryptographicException and is caught below.
             return json is null ? null : JsonSerializer.Deserialize<GitHubSession>(json, JsonOptions);

@@ -119,11 +119,11 @@ public sealed class BudgetedLlmProvider : ILlmProvider
 /// <summary>Raised when a call crosses the token limit, so the host can warn the user.</summary>
 public sealed class TokenLimitReachedEventArgs : EventArgs
 {
-    public TokenLimitReachedEventArgs(BudgetVerdict Verdict, TokenLimitAction ActionTaken, int SpentThisRun)
+    public TokenLimitReachedEventArgs(BudgetVerdict verdict, TokenLimitAction actionTaken, int spentThisRun)
     {
-        this.Verdict = Verdict;
-        this.ActionTaken = ActionTaken;
-        this.SpentThisRun = SpentThisRun;
+        Verdict = verdict;
+        ActionTaken = actionTaken;
+        SpentThisRun = spentThisRun;
     }
 
     public BudgetVerdict Verdict { get; }

@@ -207,7 +207,7 @@ public sealed class PrdDocumentGenerator
         sb.AppendLine(heading).AppendLine();
         // Collects the trimmed answers for the topic; non-blank ones are joined into one paragraph
         // in question order.
-        var wroteSomething = new List<string>();
+        var answerTexts = new List<string>();
 
         // With no answers dictionary, every topic section renders as _TBD_.
         if (answers is not null)
@@ -216,12 +216,12 @@ public sealed class PrdDocumentGenerator
             {
                 if (answers.TryGetValue(q.Id, out var answer) && !string.IsNullOrWhiteSpace(answer.Text))
                 {
-                    wroteSomething.Add(answer.Text.Trim());
+                    answerTexts.Add(answer.Text.Trim());
                 }
             }
         }
 
-        sb.AppendLine(wroteSomething.Count == 0 ? "_TBD_" : string.Join(" ", wroteSomething)).AppendLine();
+        sb.AppendLine(answerTexts.Count == 0 ? "_TBD_" : string.Join(" ", answerTexts)).AppendLine();
     }
 
     private static void AppendRequirements(StringBuilder sb, IEnumerable<Requirement> requirements, string label)
