@@ -20,13 +20,13 @@ namespace AiManagerPipeline.App {
             // it.
             WpfThemeService.Attach(this, settings.Theme);
             
-            var deviceAuthClient = new GitHubDeviceAuthClient(GitHubOAuthConfig.ResolveClientId(settings.GitHubClientId), null, null, null);
-            var accountClient = new GitHubAccountClient(null);
+            var deviceAuthClient = new GitHubDeviceAuthClient(GitHubOAuthConfig.ResolveClientId(settings.GitHubClientId));
+            var accountClient = new GitHubAccountClient();
             // The session file sits beside the settings file; GetDirectoryName returns null for a
             // root path, hence the fallback.
             string sessionDirectory = Path.GetDirectoryName(settingsStore.FilePath) ?? DpapiTokenStore.DefaultSessionPath();
             ISecureTokenStore tokenStore = SecureTokenStoreFactory.Create(Path.Combine(sessionDirectory, "session.bin"));
-            var authService = new AuthenticationService(deviceAuthClient, accountClient, tokenStore, true);
+            var authService = new AuthenticationService(deviceAuthClient, accountClient, tokenStore);
             
             var mainWindow = new MainWindow {
                 DataContext = new ShellViewModel(

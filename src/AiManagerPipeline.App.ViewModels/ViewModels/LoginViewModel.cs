@@ -119,7 +119,7 @@ public sealed class LoginViewModel : ObservableObject
         try
         {
             // Space-separated scope list; models is appended only when chat access was requested.
-            var scope = _requestModelsScope ? "repo read:user models" : "repo read:user";
+            var scope = _requestModelsScope ? GitHubOAuthConfig.ModelsScopes : GitHubOAuthConfig.DefaultScopes;
             var device = await _auth.BeginLoginAsync(scope, _cts.Token).ConfigureAwait(true);
             UserCode = device.UserCode;
             VerificationUri = device.VerificationUri;

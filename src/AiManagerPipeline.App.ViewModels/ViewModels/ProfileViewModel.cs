@@ -8,7 +8,7 @@ namespace AiManagerPipeline.App.ViewModels;
 
 /// <summary>
 /// Drives the Profile page: account and integration settings (GitHub/Copilot, Pocket, licence).
-/// These are persisted through the same <see cref="ISettingsStore"/> the Engineering page uses,
+/// These are persisted through the same <see cref="ISettingsStore"/> the Settings page uses,
 /// so anything saved here is picked up by the workflow immediately.
 /// </summary>
 public sealed class ProfileViewModel : ObservableObject
@@ -159,7 +159,7 @@ public sealed class ProfileViewModel : ObservableObject
         {
             // The CLI is run on the thread pool so the UI does not block. The continuation resumes
             // on the captured context before properties are set.
-            var cli = await Task.Run(() => new GitHubCli(null, "gh").GetToken()).ConfigureAwait(true);
+            var cli = await Task.Run(() => new GitHubCli().GetToken()).ConfigureAwait(true);
             if (!cli.Success)
             {
                 StatusMessage = cli.Message;

@@ -420,7 +420,7 @@ public sealed class SettingsViewModel : ObservableObject
     {
         var path = await _filePicker.PickSaveFileAsync(
             "Export configuration profile", "aimanagerpipeline-settings.json",
-            new[] { new FilePickerFilter("JSON profile", "*.json") });
+            new FilePickerFilter("JSON profile", "*.json"));
         if (path is null)
         {
             return;
@@ -444,7 +444,7 @@ public sealed class SettingsViewModel : ObservableObject
     {
         var path = await _filePicker.PickOpenFileAsync(
             "Import configuration profile",
-            new[] { new FilePickerFilter("JSON profile", "*.json") });
+            new FilePickerFilter("JSON profile", "*.json"));
         if (path is null)
         {
             return;

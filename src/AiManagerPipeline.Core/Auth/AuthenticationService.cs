@@ -66,7 +66,7 @@ public sealed class AuthenticationService : IDisposable
     /// then polls in the background.
     /// </summary>
     public Task<DeviceCodeResponse> BeginLoginAsync(
-        string scopes = "repo read:user",
+        string scopes = GitHubOAuthConfig.DefaultScopes,
         CancellationToken cancellationToken = default)
         => _deviceClient.RequestDeviceCodeAsync(scopes, cancellationToken);
 

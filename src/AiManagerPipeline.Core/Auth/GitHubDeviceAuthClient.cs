@@ -126,7 +126,7 @@ public sealed class GitHubDeviceAuthClient : IDisposable
 
             if (!string.IsNullOrEmpty(payload.AccessToken))
             {
-                return new DeviceTokenResult(DeviceTokenStatus.Success, payload.AccessToken!, payload.Scope ?? string.Empty, "Authorized.");
+                return new DeviceTokenResult(DeviceTokenStatus.Success, payload.AccessToken, payload.Scope ?? string.Empty, "Authorized.");
             }
 
             return MapError(payload.Error);

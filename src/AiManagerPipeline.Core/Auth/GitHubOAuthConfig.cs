@@ -28,7 +28,7 @@ public static class GitHubOAuthConfig
         // An override that is null or only whitespace falls through to the default.
         if (!string.IsNullOrWhiteSpace(overrideClientId))
         {
-            return overrideClientId!.Trim();
+            return overrideClientId.Trim();
         }
 
         return DefaultClientId;

@@ -31,7 +31,7 @@ public sealed class KeychainTokenStore : ISecureTokenStore
     {
         _fallback = fallback ?? throw new ArgumentNullException(nameof(fallback));
         _runner = runner ?? new ProcessRunner();
-        _account = !string.IsNullOrWhiteSpace(account) ? account! : Environment.UserName ?? "user";
+        _account = !string.IsNullOrWhiteSpace(account) ? account : Environment.UserName ?? "user";
     }
 
     public GitHubSession? Load()

@@ -56,7 +56,7 @@ public sealed class GitRepositoryUpdater
 
         // The only check here is whether the process could be started; an unstartable executable
         // is reported as git being absent.
-        if (!Run($"--version", repo, cancellationToken).Started)
+        if (!Run("--version", repo, cancellationToken).Started)
         {
             return new GitUpdateResult(GitUpdateStatus.Failed, target, "Git is not installed or not on PATH; skipping pull.");
         }

@@ -20,10 +20,7 @@ public sealed class SqliteProjectIndex : IDisposable
 
         // ":memory:" gives a private database that lives only as long as this connection, so its
         // data is gone after Dispose.
-        var cs = string.Equals(databasePath, ":memory:", StringComparison.Ordinal)
-            ? "Data Source=:memory:"
-            : $"Data Source={databasePath}";
-        _connection = new SqliteConnection(cs);
+        _connection = new SqliteConnection($"Data Source={databasePath}");
         _connection.Open();
         // The schema is created before the constructor returns, so every public method can assume
         // the tables exist.

@@ -55,7 +55,7 @@ public sealed class ProjectTemplateCatalog
 
     private static IReadOnlyList<ProjectTemplate> BuildDefaults()
     {
-        var templates = new List<ProjectTemplate>
+        return new List<ProjectTemplate>
         {
             new ProjectTemplate
             {
@@ -116,7 +116,5 @@ public sealed class ProjectTemplateCatalog
                 }
             }
         };
-
-        return templates;
     }
 }

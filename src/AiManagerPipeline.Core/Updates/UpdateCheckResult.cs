@@ -12,4 +12,4 @@ public sealed record UpdateCheckResult(
     /// No update: Version, Notes and DownloadUrl stay null, Mandatory false, only Message is set.
     /// </summary>
     public static UpdateCheckResult None(string? message = null) => new(false, Message: message);
-};
+}

@@ -33,10 +33,10 @@ namespace AiManagerPipeline.Core.Usage
         public bool IsUnlimited => _perRunLimit == 0 && _perMonthLimit == 0;
 
         /// <summary>This run's limit minus <see cref="SpentThisRun"/>, clamped at 0; null when unlimited.</summary>
-        public int? RemainingThisRun => _perRunLimit == 0 ? (int?)null : Math.Max(0, _perRunLimit - _spentThisRun);
+        public int? RemainingThisRun => _perRunLimit == 0 ? null : Math.Max(0, _perRunLimit - _spentThisRun);
 
         /// <summary>Monthly limit minus <c>meter.TotalTokensThisMonth()</c>, clamped at 0; null when unlimited.</summary>
-        public int? RemainingThisMonth => _perMonthLimit == 0 ? (int?)null : Math.Max(0, _perMonthLimit - _meter.TotalTokensThisMonth());
+        public int? RemainingThisMonth => _perMonthLimit == 0 ? null : Math.Max(0, _perMonthLimit - _meter.TotalTokensThisMonth());
 
         /// <summary>
         /// Whether a call estimated at <paramref name="estimatedTokens"/> fits within budget.
